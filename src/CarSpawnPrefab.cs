@@ -35,9 +35,29 @@ public class CarSpawnPrefab : MonoBehaviour
 	[NonSerialized]
 	public static bool firstrun = true;
 
+	public Texture2D[] carTexturesList;
+
+	public Texture2D[] masksList;
+
+	public Color[] theColorsList;
+
 	public CarSpawnPrefab()
 	{
 		this.dist = 4.0F;
+	}
+
+	/// <summary>
+	/// The scene's car textures, masks and colours are published once, on the first run.
+	/// </summary>
+	public virtual void Awake()
+	{
+		if (CarSpawnPrefab.firstrun)
+		{
+			CarSpawnPrefab.carTextures = this.carTexturesList;
+			CarSpawnPrefab.masks = this.masksList;
+			CarSpawnPrefab.theColors = this.theColorsList;
+			CarSpawnPrefab.firstrun = false;
+		}
 	}
 
 	public virtual void OnNetworkLoadedLevel()

@@ -160,7 +160,7 @@ public class GUITimer : MonoBehaviour
 			this.theTime = string.Format("{0:00}:{1:00}:{2:00}", num, num2, num3);
 			this.theTime = RuntimeServices.op_Addition("Lap Time\n", this.theTime);
 		}
-		if (CheckPointsControl.opponentnumber > GUITimer.lastCP && GUISettingss.selectionMode == 2 && !this.onefinished && CheckPointsControl.opponentnumber <= GUITimer.lastCP)
+		if (CheckPointsControl.opponentnumber > GUITimer.lastCP && GUISettingss.selectionMode == 2 && !this.onefinished && CheckPointsControl.currentnumber <= GUITimer.lastCP)
 		{
 			if (CheckPointsControl.myposition == "1St")
 			{

@@ -64,8 +64,14 @@ public class MaterialSwap : MonoBehaviour
 		MaterialSwap.darkbrowncolor = this.darkbrownc;
 	}
 
+	/// <summary>
+	/// Serves the change requests that other scripts raise.
+	/// </summary>
 	public virtual void Update()
 	{
+		if (MaterialSwap.changetowhite) this.SetWhite();
+		if (MaterialSwap.changetobrown) this.SetBrown();
+		if (MaterialSwap.changetodarkbrown) this.SetDarkBrown();
 	}
 
 	public virtual void SetWhite()

@@ -1,0 +1,57 @@
+// Stand-in of the engine's web requests: real HTTP through HttpClient (which follows http_proxy),
+// and of the UnityScript and Boo runtime helpers the scripts call.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Threading.Tasks;
+
+namespace UnityEngine
+{
+	public class WWWForm
+	{
+		internal readonly List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
+		public void AddField(string name, string value) { fields.Add(new KeyValuePair<string, string>(name, value)); }
+		public void AddField(string name, int value) { AddField(name, value.ToString()); }
+	}
+
+	/// <summary>A GET, or a form POST, run in the background; a coroutine that yields it waits for isDone.</summary>
+	public class WWW
+	{
+		static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(20) };
+		readonly Task task;
+		public string text = string.Empty, error;
+		public WWW(string url) : this(url, null) { }
+		public WWW(string url, WWWForm form)
+		{
+			task = Task.Run(async () =>
+			{
+				try
+				{
+					HttpResponseMessage r = form == null ? await client.GetAsync(url) : await client.PostAsync(url, new FormUrlEncodedContent(form.fields));
+					text = await r.Content.ReadAsStringAsync();
+					if (!r.IsSuccessStatusCode) error = (int)r.StatusCode + " " + r.ReasonPhrase;
+				}
+				catch (Exception e) { error = e.InnerException != null ? e.InnerException.Message : e.Message; }
+			});
+		}
+		public bool isDone { get { return task.IsCompleted; } }
+	}
+}
+
+namespace UnityScript.Lang
+{
+	public class Array : System.Collections.ArrayList { }
+	public static class UnityBuiltins
+	{
+		public static int parseInt(string s) { int v; return int.TryParse(new string(s.Trim().TakeWhile((c, i) => char.IsDigit(c) || (i == 0 && c == '-')).ToArray()), out v) ? v : 0; }
+	}
+}
+
+namespace Boo.Lang.Runtime
+{
+	public static class RuntimeServices
+	{
+		public static string op_Addition(string a, string b) { return a + b; }
+	}
+}
