@@ -44,7 +44,7 @@ public class Wheel : MonoBehaviour {
 			float sidewaysLimit = Mathf.Abs(sidewaysSpeed) > car.sidewaysSlipVelocity
 				? Mathf.Min(road ? car.sidewaysSlipFrictionRoad : car.sidewaysSlipFrictionDirt, car.sidewaysSlipForce)
 				: (road ? car.sidewaysFrictionRoad : car.sidewaysFrictionDirt);
-			float sideways = Mathf.Clamp(-sidewaysSpeed * car.sidewaysStiffnessFactor * car.sidewaysDamp / Time.fixedDeltaTime * 0.25f, -sidewaysLimit * 0.1f, sidewaysLimit * 0.1f);
+			float sideways = Mathf.Clamp(-sidewaysSpeed * car.sidewaysStiffnessFactor * car.sidewaysDamp / Time.fixedDeltaTime * 0.25f, -sidewaysLimit * 0.3f, sidewaysLimit * 0.3f);
 			sidewaysGrip = Mathf.Lerp(sidewaysGrip, sideways, car.frictionSmoothing);
 			float forward = 0;
 			if (driven) {
@@ -52,9 +52,9 @@ public class Wheel : MonoBehaviour {
 				float forwardLimit = Mathf.Abs(difference) > car.forwardSlipVelocity
 					? Mathf.Min(car.forwardSlipFriction, car.forwardSlipForce)
 					: (road ? car.forwardFrictionRoad : car.forwardFrictionDirt);
-				forward = Mathf.Clamp(difference * car.forwardStiffnessFactor, -forwardLimit * 0.1f, forwardLimit * 0.1f);
+				forward = Mathf.Clamp(difference * car.forwardStiffnessFactor * 4, -forwardLimit * 0.1f, forwardLimit * 0.1f);
 				// The ground holds the motor back while the wheel turns faster than the car moves.
-				car.AddForceOnMotor(-difference * 0.1f);
+				car.AddForceOnMotor(-difference);
 			}
 			forwardGrip = Mathf.Lerp(forwardGrip, forward, car.frictionSmoothing);
 			body.AddForceAtPosition((transform.right * sidewaysGrip + transform.forward * forwardGrip) * body.mass * 0.25f, hit.point);

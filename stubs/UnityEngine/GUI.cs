@@ -53,6 +53,7 @@ namespace UnityEngine
 		internal static string EndFrame()
 		{
 			click = null;
+			typed = null;
 			foreach (GUIText t in Object.FindObjectsOfType(typeof(GUIText))) if (t.enabled && t.gameObject.activeInHierarchy && t.text != string.Empty) record.AppendLine("text   " + Flat(t.text));
 			foreach (TextMesh t in Object.FindObjectsOfType(typeof(TextMesh))) if (t.gameObject.activeInHierarchy && t.text != string.Empty) record.AppendLine("text   " + Flat(t.text));
 			matrix = Matrix4x4.identity;

@@ -1,0 +1,107 @@
+// The start: the host's part. It builds the scenes (Scenes.cs), starts at "Settings", feeds the
+// player's input lines from standard input to the engine stand-in, runs the frames at a fixed step
+// paced to the clock, and prints the screen after each line when it changed.
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using UnityEngine;
+
+public static class Program
+{
+	const string Help = "input: click X Y | press NAME | hover [NAME] | key NAME | hold NAME | release NAME | axis NAME VALUE | type TEXT | touch X Y PHASE | tilt X Y | wait SECONDS | show NAME | state";
+
+	public static int Main(string[] args)
+	{
+		Run(Console.In, Console.Out, !args.Contains("--fast"));
+		return 0;
+	}
+
+	/// <summary>Runs the game on the input lines until the input ends or the game quits.</summary>
+	public static void Run(TextReader input, TextWriter output, bool paced)
+	{
+		Scenes.Register();
+		Host.LoadLevel("Settings");
+		BlockingCollection<string> lines = new BlockingCollection<string>();
+		new Thread(() => { string l; while ((l = input.ReadLine()) != null) lines.Add(l); lines.CompleteAdding(); }) { IsBackground = true }.Start();
+		Stopwatch clock = Stopwatch.StartNew();
+		float start = Time.time, waitUntil = 0;
+		string shown = null;
+		bool due = false;
+		output.WriteLine(Help);
+		while (!Host.quit)
+		{
+			string line = null;
+			if (Time.time >= waitUntil && !lines.TryTake(out line))
+			{
+				if (lines.IsCompleted) break;
+				if (!paced) line = lines.Take();
+			}
+			if (line != null)
+			{
+				due = true;
+				line = line.Trim();
+				if (line.StartsWith("wait ")) waitUntil = Time.time + Float(line.Substring(5));
+				else if (line != string.Empty && !Apply(line, output)) output.WriteLine("? " + line + "\n" + Help);
+			}
+			Host.Step();
+			if (paced) { int ahead = (int)((Time.time - start) * 1000 - clock.ElapsedMilliseconds); if (ahead > 0) Thread.Sleep(ahead); }
+			if (due && Time.time >= waitUntil && Host.screen != shown)
+			{
+				due = false;
+				shown = Host.screen;
+				output.WriteLine("=== " + Application.loadedLevelName + "  t=" + Time.time.ToString("0.00", CultureInfo.InvariantCulture) + " ===\n" + shown);
+			}
+		}
+		output.Flush();
+	}
+
+	static float Float(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
+
+	/// <summary>Hands one input line to the engine stand-in.</summary>
+	public static bool Apply(string line, TextWriter output)
+	{
+		string[] w = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+		string rest = line.Substring(w[0].Length).Trim();
+		switch (w[0])
+		{
+			case "click": Host.Click(Float(w[1]), Float(w[2])); return w.Length == 3;
+			case "press": if (!Host.Press(rest)) output.WriteLine("no active object named " + rest); return true;
+			case "hover": if (!Host.Hover(rest == string.Empty ? null : rest)) output.WriteLine("no active object named " + rest); return true;
+			case "key": Input.Tap(rest); return true;
+			case "hold": Input.Hold(rest); return true;
+			case "release": Input.Release(rest); return true;
+			case "axis": Input.SetAxis(w[1], Float(w[2])); return w.Length == 3;
+			case "type": Host.Type(rest); return true;
+			case "tilt": Input.acceleration = new Vector3(Float(w[1]), Float(w[2]), 0); return w.Length == 3;
+			case "touch":
+				TouchPhase phase = (TouchPhase)Enum.Parse(typeof(TouchPhase), w[3], true);
+				Input.touches = phase == TouchPhase.Ended && Input.touchCount == 0 ? new Touch[0] : new[] { new Touch { position = new Vector2(Float(w[1]), Float(w[2])), phase = phase } };
+				return w.Length == 4;
+			case "show": Show(rest, output); return true;
+			case "state":
+				output.WriteLine(string.Format("mode {0} island {1} track {2} game {3} countercourse {4} car {5} colour {6} gamestate {7} checkpoints {8}/{9} position {10}",
+					GUISettingss.selectionMode, GUISettingss.selectIsland, GUISettingss.selectTrack, GUISettingss.selectionGame, GUISettingss.countercourse, GUISettingss.selectCar,
+					GUISettingss.selectedColor, GUINavegation.gamestate, CheckPointsControl.currentnumber, CheckPointsControl.opponentnumber, CheckPointsControl.myposition));
+				return true;
+		}
+		return false;
+	}
+
+	/// <summary>Prints where an object is and what it shows: its texture, lights, speed and gear.</summary>
+	static void Show(string name, TextWriter output)
+	{
+		GameObject g = GameObject.Find(name);
+		if (!g) { output.WriteLine("no active object named " + name); return; }
+		string text = name + " at " + g.transform.position + " facing " + g.transform.eulerAngles;
+		if (g.renderer && g.renderer.sharedMaterial) text += " texture " + (g.renderer.sharedMaterial.mainTexture ? g.renderer.sharedMaterial.mainTexture.name : "none") + (g.renderer.enabled ? string.Empty : " (hidden)");
+		Car car = g.GetComponent<Car>();
+		if (car) text += " speed " + car.myspeed.ToString("0.0", CultureInfo.InvariantCulture) + " gear " + car.gear + (car.offRoad ? " off-road" : " on road");
+		BrakeLights lights = (BrakeLights)g.GetComponentInChildren(typeof(BrakeLights));
+		if (lights) text += " brake lights " + (lights.brakelight1.enabled ? "on" : "off");
+		output.WriteLine(text);
+	}
+}
