@@ -45,7 +45,7 @@ public static class Program
 				due = true;
 				line = line.Trim();
 				if (line.StartsWith("wait ")) waitUntil = Time.time + Float(line.Substring(5));
-				else if (line != string.Empty && !Apply(line, output)) output.WriteLine("? " + line + "\n" + Help);
+				else if (line != string.Empty && !line.StartsWith("#") && !Apply(line, output)) output.WriteLine("? " + line + "\n" + Help);
 			}
 			Host.Step();
 			if (paced) { int ahead = (int)((Time.time - start) * 1000 - clock.ElapsedMilliseconds); if (ahead > 0) Thread.Sleep(ahead); }

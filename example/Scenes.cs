@@ -87,7 +87,7 @@ public static class Scenes
 			wheels[i] = pivot.transform;
 		}
 		NetworkView view = Add<NetworkView>(car);
-		//TMP view.observed = Add<NetworkRigidbody>(car);
+		view.observed = Add<NetworkRigidbody>(car);
 		Add<CarNetworkInit>(car);
 		Car script = Add<Car>(car);
 		script.wheelFL = wheels[0]; script.wheelFR = wheels[1]; script.wheelBL = wheels[2]; script.wheelBR = wheels[3];
