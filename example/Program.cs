@@ -37,8 +37,7 @@ public static class Program
 			string line = null;
 			if (Time.time >= waitUntil && !lines.TryTake(out line))
 			{
-				if (lines.IsCompleted) break;
-				if (!paced) line = lines.Take();
+				if (lines.IsCompleted || (!paced && !lines.TryTake(out line, -1))) break;
 			}
 			if (line != null)
 			{
