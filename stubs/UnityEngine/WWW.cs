@@ -18,7 +18,6 @@ namespace UnityEngine
 	/// <summary>A GET, or a form POST, run in the background; a coroutine that yields it waits for isDone.</summary>
 	public class WWW
 	{
-		static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(20) };
 		readonly Task task;
 		public string text = string.Empty, error;
 		public WWW(string url) : this(url, null) { }
@@ -28,6 +27,8 @@ namespace UnityEngine
 			{
 				try
 				{
+					// A client per request, so a proxy set on HttpClient.DefaultProxy holds from then on.
+					using HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(20) };
 					HttpResponseMessage r = form == null ? await client.GetAsync(url) : await client.PostAsync(url, new FormUrlEncodedContent(form.fields));
 					text = await r.Content.ReadAsStringAsync();
 					if (!r.IsSuccessStatusCode) error = (int)r.StatusCode + " " + r.ReasonPhrase;
