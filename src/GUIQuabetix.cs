@@ -91,6 +91,10 @@ public class GUIQuabetix : MonoBehaviour
 
 	int verticaloffset = 60;
 
+	void Awake() {
+		DontDestroyOnLoad(this);
+	}
+
 	void Start()
 	{
 		serverPort = 25002;
@@ -387,6 +391,21 @@ public class GUIQuabetix : MonoBehaviour
 		 
 		errorstring = string.Empty;
 
+	}
+
+	void OnPlayerConnected(NetworkPlayer player) {
+		connectedtoserver = true;
+	}
+
+	void OnConnectedToServer() {
+		connectedtoserver = true;
+	}
+
+	[RPC]
+	IEnumerator LoadLevel(string level, int prefix) {
+		Application.LoadLevel(level);
+		yield return null;
+		foreach (GameObject go in FindObjectsOfType(typeof(GameObject))) go.SendMessage("OnNetworkLoadedLevel", SendMessageOptions.DontRequireReceiver);
 	}
 
 	void OnServerInitialized(NetworkPlayer player) {
