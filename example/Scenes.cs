@@ -153,7 +153,7 @@ public static class Scenes
 	static void Instructions()
 	{
 		GameObject cylinder = Shown("Cylinder");
-		foreach (int step in new[] { -10, 10 })
+		foreach (int step in new[] { -1, 1 })
 		{
 			InstructionsScroller arrow = Add<InstructionsScroller>(Shown(step < 0 ? "ScrollLeft" : "ScrollRight"));
 			arrow.addition = step;

@@ -75,7 +75,8 @@ namespace UnityEngine
 		{
 			Rect s = ScreenRect(r);
 			record.AppendLine(string.Format("{0,-6} {1,-44} @{2},{3} {4}x{5}{6}", kind, Flat(text), (int)s.x, (int)s.y, (int)s.width, (int)s.height, enabled || kind == "label" ? string.Empty : " (off)"));
-			if (click == null || !enabled || !s.Contains(click.Value)) return false;
+			// Labels, boxes, images and window backgrounds show, they do not take the click.
+			if (click == null || !enabled || kind == "label" || kind == "box" || kind == "image" || kind == "window" || !s.Contains(click.Value)) return false;
 			click = null;
 			return true;
 		}
