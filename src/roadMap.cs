@@ -33,11 +33,11 @@ public class roadMap : MonoBehaviour {
         // change on the frame the coroutine is started.
         yield return null;
         /* a backup of the original splat map will be made */
-        if (splatmapOrig == null)
+        if (splatmapOrig == null && splatmap != null)
             splatmapOrig = (Texture2D)Instantiate(splatmap);
         
-        // The backup above runs before this null check, so a null splat map reaches Instantiate
-        // before being skipped here.
+        // Without a splat map there is nothing to back up (Instantiate refuses null), and the
+        // work below is skipped too.
         if (splatmap == null) {
             /* nothing to do without a splat map */
         }
