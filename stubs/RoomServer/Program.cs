@@ -18,7 +18,8 @@ public class RoomServer
 	readonly object gate = new object();
 	readonly List<User> users = new List<User>();
 	readonly List<Msg> msgs = new List<Msg>();
-	int nextUser = 1, nextMsg = 1;
+	// User 1 ("00001") is the game's own name check (ajx_user 1, then logout.php?name=00001): players start at 2.
+	int nextUser = 2, nextMsg = 1;
 
 	public int Port { get; private set; }
 

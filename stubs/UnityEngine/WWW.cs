@@ -23,6 +23,8 @@ namespace UnityEngine
 		public WWW(string url) : this(url, null) { }
 		public WWW(string url, WWWForm form)
 		{
+			// The URL is sent as given: a '#' in it (the room server's "status#name") is data, not a fragment.
+			url = url.Replace("#", "%23");
 			task = Task.Run(async () =>
 			{
 				try
