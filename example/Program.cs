@@ -47,6 +47,8 @@ public static class Program
 				else if (line != string.Empty && !line.StartsWith("#") && !Apply(line, output)) output.WriteLine("? " + line + "\n" + Help);
 			}
 			Host.Step();
+			// A touch begins for one frame and then stays; an ended one is gone after its frame.
+			Input.touches = Input.touches.Where(t => t.phase != TouchPhase.Ended && t.phase != TouchPhase.Canceled).Select(t => { if (t.phase == TouchPhase.Began) t.phase = TouchPhase.Stationary; return t; }).ToArray();
 			if (paced) { int ahead = (int)((Time.time - start) * 1000 - clock.ElapsedMilliseconds); if (ahead > 0) Thread.Sleep(ahead); }
 			if (due && Time.time >= waitUntil && Host.screen != shown)
 			{
@@ -78,7 +80,7 @@ public static class Program
 			case "tilt": Input.acceleration = new Vector3(Float(w[1]), Float(w[2]), 0); return w.Length == 3;
 			case "touch":
 				TouchPhase phase = (TouchPhase)Enum.Parse(typeof(TouchPhase), w[3], true);
-				Input.touches = phase == TouchPhase.Ended && Input.touchCount == 0 ? new Touch[0] : new[] { new Touch { position = new Vector2(Float(w[1]), Float(w[2])), phase = phase } };
+				Input.touches = new[] { new Touch { position = new Vector2(Float(w[1]), Float(w[2])), phase = phase } };
 				return w.Length == 4;
 			case "show": Show(rest, output); return true;
 			case "state":

@@ -227,7 +227,8 @@ public static class Scenes
 			BoxCollider gate = Add<BoxCollider>(cp);
 			gate.isTrigger = true;
 			gate.center = new Vector3(0, 5, 0);
-			gate.size = new Vector3(40, 10, 2);
+			// Wide gates: the computer driver switches waypoints 30 units early and cuts the corners of this short loop.
+			gate.size = new Vector3(90, 10, 2);
 			Add<AudioSource>(cp);
 			Add<CheckPointsControl>(cp).mynumber = i;
 			cps[i] = cp;

@@ -49,12 +49,14 @@ public class Wheel : MonoBehaviour {
 			float forward = 0;
 			if (driven) {
 				float difference = speed - forwardSpeed;
-				float forwardLimit = Mathf.Abs(difference) > car.forwardSlipVelocity
+				// A wheel spinning faster than the ground slides; a braked (slower) wheel keeps the surface's grip.
+				float forwardLimit = Mathf.Abs(speed) - Mathf.Abs(forwardSpeed) > car.forwardSlipVelocity
 					? Mathf.Min(car.forwardSlipFriction, car.forwardSlipForce)
 					: (road ? car.forwardFrictionRoad : car.forwardFrictionDirt);
 				forward = Mathf.Clamp(difference * car.forwardStiffnessFactor * 4, -forwardLimit * 0.1f, forwardLimit * 0.1f);
-				// The ground holds the motor back while the wheel turns faster than the car moves.
-				car.AddForceOnMotor(-difference);
+				// The ground holds the motor back while the wheel turns faster than the car moves;
+				// the braked share of the wheel is held by the brake, not by the motor.
+				car.AddForceOnMotor(-difference * (1 - Mathf.Clamp01(car.brakeInput)));
 			}
 			forwardGrip = Mathf.Lerp(forwardGrip, forward, car.frictionSmoothing);
 			body.AddForceAtPosition((transform.right * sidewaysGrip + transform.forward * forwardGrip) * body.mass * 0.25f, hit.point);
