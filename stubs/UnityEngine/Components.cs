@@ -43,13 +43,9 @@ namespace UnityEngine
 
 		public static bool GetKey(string name) { return held.Contains(name); }
 		public static bool GetKeyDown(string name) { return down.Contains(name); }
-		public static bool GetKeyUp(string name) { return up.Contains(name); }
-		public static bool GetButton(string name) { return held.Contains(name); }
 		public static bool GetButtonDown(string name) { return down.Contains(name); }
 		public static bool GetButtonUp(string name) { return up.Contains(name); }
 		public static float GetAxis(string name) { float v; return axes.TryGetValue(name, out v) ? v : held.Contains(name) ? 1 : 0; }
-		public static bool GetMouseButton(int button) { return held.Contains("mouse " + button); }
-		public static bool GetMouseButtonDown(int button) { return down.Contains("mouse " + button); }
 		public static bool GetMouseButtonUp(int button) { return up.Contains("mouse " + button); }
 		public static int touchCount { get { return touches.Length; } }
 		public static Touch GetTouch(int i) { return touches[i]; }
@@ -84,16 +80,10 @@ namespace UnityEngine
 	}
 	public class MeshRenderer : Renderer { }
 
-	public class Light : Behaviour
-	{
-		public float intensity = 1;
-		public Color color = Color.white;
-	}
+	public class Light : Behaviour { }
 
-	public class AudioClip : Object { }
 	public class AudioSource : Behaviour
 	{
-		public AudioClip clip;
 		public float volume = 1, pitch = 1;
 		public bool loop, isPlaying;
 		public int plays;
@@ -133,7 +123,6 @@ namespace UnityEngine
 	{
 		public static Terrain activeTerrain;
 		public TerrainData terrainData = new TerrainData();
-		public float SampleHeight(Vector3 worldPosition) { return 0; }
 		internal float height { get { return transform.position.y; } }
 	}
 
@@ -209,8 +198,6 @@ namespace UnityEngine
 		Vector3 force, torque;
 		public Vector3 worldCenterOfMass { get { return transform.TransformPoint(centerOfMass); } }
 		public void AddForce(Vector3 f, ForceMode mode = ForceMode.Force) { force += mode == ForceMode.Acceleration ? f * mass : f; }
-		public void AddRelativeForce(Vector3 f) { AddForce(transform.TransformDirection(f)); }
-		public void AddTorque(Vector3 t) { torque += t; }
 		public void AddForceAtPosition(Vector3 f, Vector3 position)
 		{
 			force += f;

@@ -8,7 +8,7 @@ using System.Text;
 
 namespace UnityEngine
 {
-	public class GUIStyleState { public Color textColor; public Texture2D background; }
+	public class GUIStyleState { public Texture2D background; }
 	public class GUIStyle
 	{
 		public string name = string.Empty;
