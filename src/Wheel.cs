@@ -36,8 +36,11 @@ public class Wheel : MonoBehaviour {
 		if (collision) {
 			bool road = OnRoad();
 			car.offRoad = !road;
-			if (road) MaterialSwap.changetowhite = true;
-			else MaterialSwap.changetobrown = true;
+			// Only the car that the player drives tints the smoke.
+			if (car.name == "Car") {
+				if (road) MaterialSwap.changetowhite = true;
+				else MaterialSwap.changetobrown = true;
+			}
 			// Grip as acceleration of this wheel's quarter of the car, capped by the friction of the
 			// surface; past the slip velocity the tyre slides and the lower slip friction holds.
 			float sidewaysSpeed = Vector3.Dot(velocity, transform.right);
@@ -54,9 +57,9 @@ public class Wheel : MonoBehaviour {
 					? Mathf.Min(car.forwardSlipFriction, car.forwardSlipForce)
 					: (road ? car.forwardFrictionRoad : car.forwardFrictionDirt);
 				forward = Mathf.Clamp(difference * car.forwardStiffnessFactor * 4, -forwardLimit * 0.1f, forwardLimit * 0.1f);
-				// The ground holds the motor back while the wheel turns faster than the car moves;
-				// the braked share of the wheel is held by the brake, not by the motor.
-				car.AddForceOnMotor(-difference * (1 - Mathf.Clamp01(car.brakeInput)));
+				// The ground pulls the motor toward the speed the car moves at; the braked share of
+				// the wheel is held by the brake, not by the motor.
+				car.AddForceOnMotor(-(speed - forwardSpeed * (1 - Mathf.Clamp01(car.brakeInput))));
 			}
 			forwardGrip = Mathf.Lerp(forwardGrip, forward, car.frictionSmoothing);
 			body.AddForceAtPosition((transform.right * sidewaysGrip + transform.forward * forwardGrip) * body.mass * 0.25f, hit.point);

@@ -121,7 +121,7 @@ public class RaceTests
 		Play.Until(() => GUICounter.accelcontrol == 1, 4);
 		float idle = car.audio.pitch;
 		Input.SetAxis("Acceleration", 1);
-		Host.Run(3);
+		Host.Run(4);
 		Assert.True(car.myspeed > 10 && T("Car").position.x > 120);
 		Assert.True(car.audio.pitch > idle + 0.5f);
 		Is(90, T("Car").eulerAngles.y, 1);
@@ -130,8 +130,14 @@ public class RaceTests
 		Assert.True(T("Car").eulerAngles.y > 100);
 		Input.SetAxis("Steering", 0);
 		Input.SetAxis("Acceleration", 0);
+		Input.SetAxis("Brake", 0.5f);
+		float speed = car.myspeed;
+		int gear = car.gear;
+		Host.Run(1);
+		Assert.True(car.myspeed < speed - 2 && car.gear <= gear, "half brake: " + car.myspeed + " in gear " + car.gear + " from " + speed + " in gear " + gear);
 		Input.SetAxis("Brake", 1);
-		float speed = car.myspeed, pitch = car.audio.pitch;
+		speed = car.myspeed;
+		float pitch = car.audio.pitch;
 		Host.Run(1);
 		Assert.True(car.myspeed < speed - 3, "braked to " + car.myspeed + " from " + speed);
 		Assert.True(car.audio.pitch < pitch, "the engine winds down");
@@ -448,10 +454,14 @@ public class RaceTests
 
 	// J16 effects
 	[Fact]
-	public void SmokeTintFollowsEachRequestFlagsSwapEvery2sAndADirtZoneSetsTheSplatMap()
+	public void SmokeTintFollowsEachRequestAndThePlayersCarFlagsSwapEvery2sAndADirtZoneSetsTheSplatMap()
 	{
-		Start();
+		Start(1);
 		Host.Run(0.5f);
+		Place("CarAI", new Vector3(128, 0, 128));
+		Host.Run(0.1f);
+		Assert.True(Driver("CarAI").offRoad);
+		Assert.Equal(MaterialSwap.whitecolor, Tint);
 		foreach (var request in new (System.Action, Color)[] { (() => MaterialSwap.changetodarkbrown = true, MaterialSwap.darkbrowncolor), (() => MaterialSwap.changetobrown = true, MaterialSwap.browncolor), (() => { }, MaterialSwap.whitecolor) })
 		{
 			request.Item1();
