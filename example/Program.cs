@@ -42,9 +42,13 @@ public static class Program
 			if (line != null)
 			{
 				due = true;
-				line = line.Trim();
-				if (line.StartsWith("wait ")) waitUntil = Time.time + Float(line.Substring(5));
-				else if (line != string.Empty && !line.StartsWith("#") && !Apply(line, output)) output.WriteLine("? " + line + "\n" + Help);
+				// A '#' at the start or after a space begins a comment.
+				int comment = line.StartsWith("#") ? 0 : line.IndexOf(" #");
+				line = (comment < 0 ? line : line.Substring(0, comment)).Trim();
+				string[] w = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+				float seconds;
+				if (w.Length == 2 && w[0] == "wait" && Float(w[1], out seconds)) waitUntil = Time.time + seconds;
+				else if (line != string.Empty && !Apply(line, output)) output.WriteLine("? " + line + "\n" + Help);
 			}
 			Host.Step();
 			// A touch begins for one frame and then stays; an ended one is gone after its frame.
@@ -54,34 +58,37 @@ public static class Program
 			{
 				due = false;
 				shown = Host.screen;
-				output.WriteLine("=== " + Application.loadedLevelName + "  t=" + Time.time.ToString("0.00", CultureInfo.InvariantCulture) + " ===\n" + shown);
+				output.WriteLine("=== " + Host.screenLevel + "  t=" + Time.time.ToString("0.00", CultureInfo.InvariantCulture) + " ===\n" + shown);
 			}
 		}
 		output.Flush();
 	}
 
-	static float Float(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
+	static bool Float(string s, out float value) { return float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out value); }
 
-	/// <summary>Hands one input line to the engine stand-in.</summary>
+	/// <summary>Hands one input line to the engine stand-in; false when the command is unknown or a value is missing or unreadable.</summary>
 	public static bool Apply(string line, TextWriter output)
 	{
 		string[] w = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 		string rest = line.Substring(w[0].Length).Trim();
+		float x = 0, y = 0;
+		bool point = w.Length >= 3 && Float(w[1], out x) && Float(w[2], out y);
 		switch (w[0])
 		{
-			case "click": Host.Click(Float(w[1]), Float(w[2])); return w.Length == 3;
+			case "click": if (!point || w.Length != 3) return false; Host.Click(x, y); return true;
 			case "press": if (!Host.Press(rest)) output.WriteLine("no active object named " + rest); return true;
 			case "hover": if (!Host.Hover(rest == string.Empty ? null : rest)) output.WriteLine("no active object named " + rest); return true;
 			case "key": Input.Tap(rest); return true;
 			case "hold": Input.Hold(rest); return true;
 			case "release": Input.Release(rest); return true;
-			case "axis": Input.SetAxis(w[1], Float(w[2])); return w.Length == 3;
+			case "axis": if (w.Length != 3 || !Float(w[2], out x)) return false; Input.SetAxis(w[1], x); return true;
 			case "type": Host.Type(rest); return true;
-			case "tilt": Input.acceleration = new Vector3(Float(w[1]), Float(w[2]), 0); return w.Length == 3;
+			case "tilt": if (!point || w.Length != 3) return false; Input.acceleration = new Vector3(x, y, 0); return true;
 			case "touch":
-				TouchPhase phase = (TouchPhase)Enum.Parse(typeof(TouchPhase), w[3], true);
-				Input.touches = new[] { new Touch { position = new Vector2(Float(w[1]), Float(w[2])), phase = phase } };
-				return w.Length == 4;
+				TouchPhase phase;
+				if (!point || w.Length != 4 || !Enum.TryParse(w[3], true, out phase) || !Enum.IsDefined(typeof(TouchPhase), phase)) return false;
+				Input.touches = new[] { new Touch { position = new Vector2(x, y), phase = phase } };
+				return true;
 			case "show": Show(rest, output); return true;
 			case "state":
 				output.WriteLine(string.Format("mode {0} island {1} track {2} game {3} countercourse {4} car {5} colour {6} gamestate {7} checkpoints {8}/{9} position {10}",
@@ -92,13 +99,21 @@ public static class Program
 		return false;
 	}
 
-	/// <summary>Prints where an object is and what it shows: its texture, lights, speed and gear.</summary>
+	/// <summary>Prints where an object is and what it shows: its texture and colour (a car's are its body's), lights, speed and gear.</summary>
 	static void Show(string name, TextWriter output)
 	{
 		GameObject g = GameObject.Find(name);
 		if (!g) { output.WriteLine("no active object named " + name); return; }
 		string text = name + " at " + g.transform.position + " facing " + g.transform.eulerAngles;
-		if (g.renderer && g.renderer.sharedMaterial) text += " texture " + (g.renderer.sharedMaterial.mainTexture ? g.renderer.sharedMaterial.mainTexture.name : "none") + (g.renderer.enabled ? string.Empty : " (hidden)");
+		Renderer shown = g.renderer ? g.renderer : (Renderer)g.GetComponentInChildren(typeof(Renderer));
+		Material material = shown ? shown.sharedMaterial : null;
+		if (material)
+		{
+			Texture2D texture = material.mainTexture as Texture2D;
+			text += " texture " + (material.mainTexture ? material.mainTexture.name : "none") + (shown.enabled ? string.Empty : " (hidden)");
+			if (material.HasProperty("_TintColor")) text += " colour " + material.GetColor("_TintColor");
+			else if (texture) text += " colour " + texture.GetPixel(0, 0);
+		}
 		Car car = g.GetComponent<Car>();
 		if (car) text += " speed " + car.myspeed.ToString("0.0", CultureInfo.InvariantCulture) + " gear " + car.gear + (car.offRoad ? " off-road" : " on road");
 		BrakeLights lights = (BrakeLights)g.GetComponentInChildren(typeof(BrakeLights));

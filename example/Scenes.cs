@@ -60,9 +60,10 @@ public static class Scenes
 		AudioSource bass = Add<AudioSource>(car);
 		if (carTextures[index] == null)
 		{
-			carTextures[index] = Tex(name + " paint", 16);
-			masks[index] = Tex(name + " mask", 16);
-			for (int y = 0; y < 16; y++) for (int x = 0; x < 16; x++) masks[index].SetPixel(x, y, y < 8 ? Color.black : Color.white);
+			// 512 square, the size the game's own paint code assumes; the mask leaves the lower half to the paint.
+			carTextures[index] = Tex(name + " paint", 512);
+			masks[index] = Tex(name + " mask", 512);
+			for (int y = 0; y < 512; y++) for (int x = 0; x < 512; x++) masks[index].SetPixel(x, y, y < 256 ? Color.black : Color.white);
 		}
 		GameObject bodywork = Obj("Carroceria", car.transform);
 		Add<MeshRenderer>(bodywork).sharedMaterial = Mat(name + " body", carTextures[index]);
@@ -239,18 +240,12 @@ public static class Scenes
 
 		MaterialSwap smoke = Add<MaterialSwap>(Obj("Smoke"));
 		smoke.smokeMaterial = Mat("smoke");
+		Add<MeshRenderer>(smoke.gameObject).sharedMaterial = smoke.smokeMaterial;
 		smoke.whitec = new Color(1, 1, 1, 0.5f); smoke.brownc = new Color(0.5f, 0.35f, 0.2f, 0.5f); smoke.darkbrownc = new Color(0.3f, 0.2f, 0.1f, 0.5f);
 		AlternateObjects flags = Add<AlternateObjects>(Obj("Flags"));
 		flags.objectDefault = Shown("FlagA");
 		flags.alternateObject = Shown("FlagB");
 		flags.alternateObject.active = false;
-		GameObject dirt = Obj("DirtZone", null, 60, 0, 130);
-		BoxCollider zone = Add<BoxCollider>(dirt);
-		zone.isTrigger = true;
-		zone.center = new Vector3(0, 5, 0);
-		zone.size = new Vector3(40, 10, 4);
-		Add<AssignSplatMap>(dirt).splatMap = RoadMap("dirt map", 0);
-
 		Texture2D splat = RoadMap(level + " splat map", level.Contains("Off-Road") ? 0 : 10);
 		if (randomized)
 		{
@@ -258,6 +253,11 @@ public static class Scenes
 			for (int y = 0; y < TrackSize; y++) for (int x = 0; x < TrackSize; x++) splat.SetPixel(x, y, new Color(0.4f, 0.3f, 0.3f, 0));
 			RoadTool(terrain, splat);
 		}
+		// A dirt stretch on the west straight: its zone sets an all-dirt map, and a zone 20 units on
+		// each side (either course direction) gives the level's own map back.
+		Zone("DirtZone", 130, RoadMap("dirt map", 0));
+		Zone("RoadZoneSouth", 110, splat);
+		Zone("RoadZoneNorth", 150, splat);
 		GameObject spawnPoint = Obj("SpawnPoint", null, 110, 0.5f, 60);
 		spawnPoint.transform.rotation = Quaternion.Euler(0, 90, 0);
 		Add<AudioSource>(spawnPoint);
@@ -268,6 +268,16 @@ public static class Scenes
 		spawn.carTexturesList = carTextures;
 		spawn.masksList = masks;
 		spawn.theColorsList = colors;
+	}
+
+	static void Zone(string name, float z, Texture2D map)
+	{
+		GameObject zone = Obj(name, null, 60, 0, z);
+		BoxCollider box = Add<BoxCollider>(zone);
+		box.isTrigger = true;
+		box.center = new Vector3(0, 5, 0);
+		box.size = new Vector3(40, 10, 4);
+		Add<AssignSplatMap>(zone).splatMap = map;
 	}
 
 	/// <summary>The road tool on the terrain: track, roadMap, blur and ModifyTerrain, the render camera and the meshes it snaps.</summary>

@@ -63,6 +63,8 @@ namespace UnityEngine
 		public Texture GetTexture(string property) { Texture t; return textures.TryGetValue(property, out t) ? t : null; }
 		public void SetColor(string property, Color color) { colors[property] = color; }
 		public Color GetColor(string property) { Color c; return colors.TryGetValue(property, out c) ? c : Color.white; }
+		/// <summary>Whether the property has been given a value; there is no shader to declare it.</summary>
+		public bool HasProperty(string property) { return colors.ContainsKey(property) || textures.ContainsKey(property); }
 		internal override Object CloneObject() { return new Material(this); }
 	}
 

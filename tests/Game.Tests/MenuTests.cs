@@ -76,7 +76,7 @@ public class MenuTests
 		Host.Press("CarPrevious");
 		Assert.Equal(GUISettingss.Car.Length - 1, GUISettingss.selectCar);
 		Assert.Equal("arrow click", Play.Find("CarPrevious").renderer.sharedMaterial.mainTexture.name);
-		Host.Step();
+		Host.Run(0.1f);
 		Assert.Equal("arrow normal", Play.Find("CarPrevious").renderer.sharedMaterial.mainTexture.name);
 		Host.Press("CarNext");
 		Assert.Equal(0, GUISettingss.selectCar);

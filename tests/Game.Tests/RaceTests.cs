@@ -56,7 +56,7 @@ public class RaceTests
 			Race(car: 3, colour: 0);
 			Assert.Equal("Exotic body", Body("Car"));
 			Assert.Equal(Color.red, Paint(3).GetPixel(5, 2));
-			Assert.Equal(stock[12 * 16 + 5], Paint(3).GetPixel(5, 12));
+			Assert.Equal(stock[300 * 512 + 5], Paint(3).GetPixel(5, 300));
 			Assert.Same(T("Car"), Cam.target);
 			Assert.Same(T("Car"), GUIRadar.mycar);
 			Assert.Equal("STARTED", GUINavegation.gamestate);
