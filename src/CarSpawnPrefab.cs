@@ -77,6 +77,10 @@ public class CarSpawnPrefab : MonoBehaviour
 		{
 			Transform thiscar = (Transform)Network.Instantiate(this.playerPrefab[GUISettingss.selectCar], _point, this.transform.rotation, 0);
 			thiscar.name = "Car";
+			if (GUISettingss.selectedColor < 8)
+			{
+				this.ChangeColor();
+			}
 			thiscar.active = true;
 			CarSpawnPrefab.carcreated = true;
 			GUINavegation.gamestate = "STARTEDONLINE";

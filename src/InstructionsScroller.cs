@@ -3,8 +3,7 @@ using System.Collections;
 using UnityEngine;
 
 /// <summary>
-/// Arrow button that changes GUISettingss.selectCar by addition and turns the cylinder one degree
-/// per unit.
+/// Arrow button that turns the cylinder one degree per unit of addition.
 /// </summary>
 [Serializable]
 public class InstructionsScroller : MonoBehaviour
@@ -52,7 +51,6 @@ public class InstructionsScroller : MonoBehaviour
 		// isnormal stays false until OnMouseUp, so holding the button applies addition only once.
 		if (this.isnormal && !GUINavegation.quitting)
 		{
-			GUISettingss.selectCar += this.addition;
 			this.StartCoroutine_Auto(this.RotateCylinder());
 			this.renderer.material.SetTexture("_MainTex", this.clickText);
 			this.isnormal = false;

@@ -149,13 +149,14 @@ public class MenuTests
 	{
 		Play.Start("Instructions");
 		Transform cylinder = Play.Find("Cylinder").transform;
+		GUISettingss.selectCar = 2;
 		Host.Press("ScrollRight");
 		Host.Run(0.5f);
-		Assert.Equal(1, GUISettingss.selectCar);
+		Assert.Equal(2, GUISettingss.selectCar);
 		Assert.Equal(1, cylinder.eulerAngles.y, 2);
 		Host.Press("ScrollLeft");
 		Host.Run(0.5f);
-		Assert.Equal(0, GUISettingss.selectCar);
+		Assert.Equal(2, GUISettingss.selectCar);
 		Assert.Equal(0, Mathf.DeltaAngle(0, cylinder.eulerAngles.y), 2);
 		Host.Hover("KeyUp");
 		Host.Step();

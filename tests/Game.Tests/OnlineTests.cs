@@ -193,6 +193,7 @@ public class OnlineTests : IDisposable
 		Assert.True(Until(() => Seen("\nCar at (")) && Until(() => Seen("\nCarRemote at (")), "the other side's cars");
 		Transform remote = Play.Find("CarRemote").transform;
 		Assert.True(Until(() => ((Texture2D)remote.Find("Carroceria").renderer.sharedMaterial.mainTexture).GetPixel(0, 0) is Color c && c.r == 0 && c.g == 0 && c.b == 1), "remote car not blue");
+		Assert.Equal(Color.green, ((Texture2D)Play.Find("Car").transform.Find("Carroceria").renderer.sharedMaterial.mainTexture).GetPixel(0, 0));
 		float x = remote.position.x;
 		other.StandardInput.WriteLine("axis Acceleration 1");
 		Assert.True(Until(() => remote.position.x > x + 3), "remote car did not follow");
