@@ -128,8 +128,8 @@ public class CameraControl : MonoBehaviour {
             }
             else distance = Mathf.Lerp(distance,5, rotationDamping * Time.deltaTime);
             // Heading follows the travel direction, not the car's facing, so reversing swings the
-            // camera in front of the car.
-            float wantedRotationAngle = Quaternion.LookRotation(target.rigidbody.velocity).eulerAngles.y;
+            // camera in front of the car. A car at rest has no travel direction: its facing is used.
+            float wantedRotationAngle = target.rigidbody.velocity == Vector3.zero ? target.eulerAngles.y : Quaternion.LookRotation(target.rigidbody.velocity).eulerAngles.y;
             wantedRotationAngle += Input.GetAxis("Steering") * turnFromInput;
             float wantedHeight = target.position.y + height;
             float currentRotationAngle = transform.eulerAngles.y;

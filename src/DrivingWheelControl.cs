@@ -150,35 +150,35 @@ public class DrivingWheelControl : MonoBehaviour
                     if(accelRect.Contains(tempTouch.position))
                     {
                         mouseAccelInput = 1;
-                        // The stored value is the touch index, not Touch.fingerId. If an earlier
-                        // touch ends, indices shift and a release can clear the wrong button.
-                        accelID = i;
+                        // The stored value is Touch.fingerId, not the touch index: indices shift
+                        // when an earlier touch ends, a finger's id does not.
+                        accelID = tempTouch.fingerId;
                     }
                     if(brakeRect.Contains(tempTouch.position))
                     {
                         mouseBrakeInput = 1;
-                        brakeID = i;
+                        brakeID = tempTouch.fingerId;
                     }
                     if(reverseRect.Contains(tempTouch.position))
                     {
                         mouseAccelInput = -1;
-                        reverseID = i;
+                        reverseID = tempTouch.fingerId;
                     }
 
                     if(cameraRect.Contains(tempTouch.position))
                     {
                         CameraControl.togglecamera = true;
-                        cameraID = i;
+                        cameraID = tempTouch.fingerId;
                     }
                     if(topRect.Contains(tempTouch.position))
                     {
                         CameraControl.topviewdown = true;
-                        topID = i;
+                        topID = tempTouch.fingerId;
                     }
                     if(backRect.Contains(tempTouch.position))
                     {
                         CameraControl.lookbackdown = true;
-                        backID = i;
+                        backID = tempTouch.fingerId;
                     }
                 }
                 // While held over the top button, topviewpressed is re-set every step. Sliding off
@@ -188,38 +188,38 @@ public class DrivingWheelControl : MonoBehaviour
                     if(topRect.Contains(tempTouch.position))
                 {
                     CameraControl.topviewpressed = true;
-                    topID = i;
+                    topID = tempTouch.fingerId;
                 }
                 if(Input.GetTouch(i).phase == TouchPhase.Ended || Input.GetTouch(i).phase == TouchPhase.Canceled)
                 {
-                    if(i == accelID)
+                    if(tempTouch.fingerId == accelID)
                     {
                         mouseAccelInput = 0;
                         accelID = -1;
                     }
-                    if(i == brakeID)
+                    if(tempTouch.fingerId == brakeID)
                     {
                         mouseBrakeInput = 0;
                         brakeID = -1;
                     }
-                    if(i == reverseID)
+                    if(tempTouch.fingerId == reverseID)
                     {
                         // Ending either accel or reverse zeroes mouseAccelInput, even if the other
                         // is still held.
                         mouseAccelInput = 0;
                         reverseID = -1;
                     }
-                    if(i == cameraID)
+                    if(tempTouch.fingerId == cameraID)
                         cameraID = -1;
 
-                    if(i == topID)
+                    if(tempTouch.fingerId == topID)
                     {
                         CameraControl.topviewup = true;
                         CameraControl.topviewpressed = false;
                         CameraControl.topviewdown = false;
                         topID = -1;
                     }
-                    if(i == backID)
+                    if(tempTouch.fingerId == backID)
                     {
                         CameraControl.lookbackup = true;
                         backID = -1;

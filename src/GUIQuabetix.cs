@@ -506,6 +506,8 @@ public class GUIQuabetix : MonoBehaviour
 
 			}
 
+			initTime = Time.time;
+
 			while(!connectedtoserver){ 
 				yield return null;
 				if(Time.time - initTime > 20){
@@ -693,6 +695,7 @@ public class GUIQuabetix : MonoBehaviour
 
 				friendslist =  new String[users.Count];
 				statuslist =  new String[users.Count];
+				if(selectfriend >= users.Count) selectfriend = users.Count - 1;
 
 				for(int i=0; i<users.Count; i++){
 			
@@ -767,7 +770,7 @@ public class GUIQuabetix : MonoBehaviour
 					StartCoroutine(Gotoplay(1));
 				}
 
-				if(invited == blabla && msgprotocol == protocol && splitblabla2.Length > 1 && splitblabla2[1] == GUISettingss.Game[GUISettingss.selectionGame] && (blabla2.IndexOf("invitation to " + username) > -1)){
+				if(invited == blabla && msgprotocol == protocol && splitblabla2.Length > 1 && splitblabla2[1] == GUISettingss.selectionGame.ToString() && (blabla2.IndexOf("invitation to " + username) > -1)){
 					errorstring = "Simultaneous invitations. Please try again.";
 					invitedby = string.Empty;
 					StartCoroutine(FadeMessage());
@@ -805,7 +808,7 @@ public class GUIQuabetix : MonoBehaviour
 
 				}
 				
-				if(invited == blabla && msgprotocol == protocol && splitblabla2.Length > 1 && splitblabla2[1] != GUISettingss.Game[GUISettingss.selectionGame] && (blabla2.IndexOf("invitation to " + username) > -1)){ 
+				if(invited == blabla && msgprotocol == protocol && splitblabla2.Length > 1 && splitblabla2[1] != GUISettingss.selectionGame.ToString() && (blabla2.IndexOf("invitation to " + username) > -1)){ 
 
 					errorstring = invited +" sent you an invitation to play a different game. Please try again." ;
 

@@ -215,9 +215,11 @@ public class roadMap : MonoBehaviour {
 		/* deactivate camera and release the render texture */
         renderCam.enabled = false;
         RenderTexture.active = null;
-        // The render texture was created in this call and is released before returning; the
-        // snapshot is a separate Texture2D.
+        // The render texture was created in this call and is released and destroyed before
+        // returning; the snapshot is a separate Texture2D.
         renderTexture.Release();
+        renderCam.targetTexture = null;
+        Destroy(renderTexture);
 
         /* activate the FP camera material for normal use */
         track.road.renderer.material = ((track)(GetComponent("track"))).roadMaterial;

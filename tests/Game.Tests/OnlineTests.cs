@@ -163,6 +163,13 @@ public class OnlineTests : IDisposable
 		float left = Time.time;
 		Assert.True(Until(() => Shows("Ann is not online.")));
 		Assert.True(Time.time - left > 6, "after " + (Time.time - left) + " s");
+		Join("Bob");
+		Assert.True(Until(() => Shows("Bob")));
+		Play.Click("Bob");
+		web.GetStringAsync(Url("logout.php?name=" + annId)).Wait();
+		Assert.True(Until(() => !Shows("Bob")));
+		Play.Click("[Invite]");
+		Assert.True(Shows("Please invite another player"));
 	}
 
 	[Fact]

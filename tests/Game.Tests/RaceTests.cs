@@ -247,6 +247,8 @@ public class RaceTests
 		Start(1);
 		Transform cam = Camera.main.transform;
 		Renderer wheel = Play.Find("Camera/DrivingWheel").renderer;
+		Host.Run(2);
+		Is(T("Car").eulerAngles.y, cam.eulerAngles.y, 1);
 		foreach (string view in new[] { "Camera2", "Camera3" })
 		{
 			Input.Tap("Camera");
@@ -299,6 +301,19 @@ public class RaceTests
 		Touch(100, 150, TouchPhase.Began);
 		Assert.Equal(-0.5f, car.motorInput);
 		Touch(100, 150, TouchPhase.Ended);
+		Touch(700, 150, TouchPhase.Began);
+		Touch brake = new Touch { fingerId = 0, position = new Vector2(700, 150), phase = TouchPhase.Stationary };
+		Touch accel = new Touch { fingerId = 1, position = new Vector2(900, 150), phase = TouchPhase.Began };
+		Input.touches = new[] { brake, accel };
+		Host.Step();
+		brake.phase = TouchPhase.Ended;
+		accel.phase = TouchPhase.Stationary;
+		Input.touches = new[] { brake, accel };
+		Host.Step();
+		accel.phase = TouchPhase.Ended;
+		Input.touches = new[] { accel };
+		Host.Step();
+		Assert.Equal(0, DrivingWheelControl.mouseAccelInput);
 		Touch(900, 700, TouchPhase.Began);
 		Touch(900, 700, TouchPhase.Ended);
 		Assert.Equal(2, Cam.cameranumber);
