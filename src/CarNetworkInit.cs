@@ -8,10 +8,6 @@ using UnityEngine;
 [Serializable]
 public class CarNetworkInit : MonoBehaviour
 {
-	public CarNetworkInit()
-	{
-	}
-
 	public virtual void OnNetworkInstantiate(NetworkMessageInfo msg)
 	{
 		// Owner: the camera and radar follow this car, and local physics drives it, so

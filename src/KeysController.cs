@@ -24,10 +24,6 @@ public class KeysController : MonoBehaviour
 
 	public string genericDesc;
 
-	public KeysController()
-	{
-	}
-
 	/// <summary>
 	/// Resets to the normal textures when shown again, so a highlight left from before it was
 	/// hidden does not stay.

@@ -40,14 +40,6 @@ public class MaterialSwap : MonoBehaviour
 
 	private bool isdarkbrown;
 
-	public MaterialSwap()
-	{
-	}
-
-	static MaterialSwap()
-	{
-	}
-
 	/// <summary>
 	/// Static flags and colours keep their values across scene loads, so each Start resets them.
 	/// </summary>
