@@ -24,7 +24,7 @@ public class CarNetworkInit : MonoBehaviour
 			// The name "CarRemote" is what ChangeColor searches for. The remote copy takes no
 			// input and follows NetworkRigidbody.
 			this.name = "CarRemote";
-			((Car)((MonoBehaviour)this.GetComponent(typeof(Car)))).SetEnableUserInput(false);
+			((Car)this.GetComponent(typeof(Car))).SetEnableUserInput(false);
 			this.GetComponent("NetworkRigidbody").active = true;
 			GUIRadar.othercar = this.transform;
 		}

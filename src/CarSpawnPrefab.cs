@@ -128,7 +128,7 @@ public class CarSpawnPrefab : MonoBehaviour
 			{
 				// Random.Range with ints excludes the maximum, so the index is 0 to Car.Length-1.
 				// computerPrefab needs at least that many entries.
-				int randomcar = UnityEngine.Random.Range(0, ((Array)GUISettingss.Car).Length);
+				int randomcar = UnityEngine.Random.Range(0, GUISettingss.Car.Length);
 				compcar = (Transform)UnityEngine.Object.Instantiate(this.computerPrefab[randomcar], pos, this.transform.rotation);
 			}
 			compcar.name = "CarAI";

@@ -194,7 +194,7 @@ public class GUIQuabetix : MonoBehaviour
 		if(restartGame){
 
 			restartGame = false;
-			networkView.RPC("LoadLevel", RPCMode.AllBuffered, GUISettingss.Game[GUISettingss.selectionGame], (int)1);
+			networkView.RPC("LoadLevel", RPCMode.AllBuffered, GUISettingss.Game[GUISettingss.selectionGame], 1);
 
 		}
 
@@ -258,7 +258,7 @@ public class GUIQuabetix : MonoBehaviour
 	void OnGUI()
 	{
 		
-		GUI.matrix = Matrix4x4.TRS(Vector3.zero, Quaternion.AngleAxis(0, new Vector3(0, 1, 0)), new Vector3(1.0f * Screen.width / (float)GUISettingss.widthLimit,1.0f * Screen.width / (float)GUISettingss.widthLimit,1));
+		GUI.matrix = Matrix4x4.TRS(Vector3.zero, Quaternion.AngleAxis(0, new Vector3(0, 1, 0)), new Vector3(1.0f * Screen.width / GUISettingss.widthLimit,1.0f * Screen.width / GUISettingss.widthLimit,1));
 		
 		int newscreenWidth = GUISettingss.widthLimit;
 		int newscreenHeight = GUISettingss.widthLimit * Screen.height / Screen.width;
@@ -517,7 +517,7 @@ public class GUIQuabetix : MonoBehaviour
 			}
 
 			
-			networkView.RPC("LoadLevel", RPCMode.AllBuffered, GUISettingss.Game[GUISettingss.selectionGame], (int)1);
+			networkView.RPC("LoadLevel", RPCMode.AllBuffered, GUISettingss.Game[GUISettingss.selectionGame], 1);
 			
 		}
 		

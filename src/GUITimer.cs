@@ -175,7 +175,7 @@ public class GUITimer : MonoBehaviour
 		}
 		// Time limit unless GUIAbout.unlocked. For selectionGame below 2 it is 90 s or more than 4
 		// checkpoints, otherwise 120 s. This is checked every frame while true.
-		if (((GUISettingss.selectionGame < 2 && (Time.timeSinceLevelLoad > 90f || (float)CheckPointsControl.currentnumber > 4f)) || (GUISettingss.selectionGame >= 2 && !(Time.timeSinceLevelLoad <= 120f))) && !GUIAbout.unlocked)
+		if (((GUISettingss.selectionGame < 2 && (Time.timeSinceLevelLoad > 90f || CheckPointsControl.currentnumber > 4)) || (GUISettingss.selectionGame >= 2 && !(Time.timeSinceLevelLoad <= 120f))) && !GUIAbout.unlocked)
 		{
 			this.StartCoroutine_Auto(this.FinishGame());
 		}
@@ -200,7 +200,7 @@ public class GUITimer : MonoBehaviour
 	{
 		// Scales the GUI evenly by Screen.width / widthLimit. A 1280-wide screen with widthLimit
 		// 640 draws at double size.
-		GUI.matrix = Matrix4x4.TRS(Vector3.zero, Quaternion.AngleAxis(0f, new Vector3(0f, 1f, 0f)), new Vector3(1f * (float)Screen.width / (float)GUISettingss.widthLimit, 1f * (float)Screen.width / (float)GUISettingss.widthLimit, 1f));
+		GUI.matrix = Matrix4x4.TRS(Vector3.zero, Quaternion.AngleAxis(0f, new Vector3(0f, 1f, 0f)), new Vector3(1f * Screen.width / GUISettingss.widthLimit, 1f * Screen.width / GUISettingss.widthLimit, 1f));
 		if (this.showTime)
 		{
 			GUI.Label(new Rect(20f, 10f, 160f, 40f), this.theTime, this.CustomText);

@@ -147,7 +147,7 @@ public class roadMap : MonoBehaviour {
 		renderCam.enabled = true;
         
         /* prepare orthographic shot of the road mesh */
-        float    sh = (float)(splatSize / 2.0f);
+        float    sh = splatSize / 2.0f;
         Vector3  newPos = renderCam.transform.position;
 		newPos.y -= 1;
 		renderCam.transform.LookAt(newPos);
