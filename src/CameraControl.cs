@@ -117,7 +117,6 @@ public class CameraControl : MonoBehaviour {
         }
     }
     public virtual void LateUpdate() {
-        bool ta = true;
 	////////////////////////////////////////*** default view ***/////////    
         if ( target && cameranumber == 1 ) {
             //dynamic distance relative to car's location/speed/jumping/driving... 
@@ -151,18 +150,15 @@ public class CameraControl : MonoBehaviour {
 	        // heading.
 	        transform.position = transform.position - currentRotation * Vector3.forward * distance;
             //camera must not hide inside object!
-			int ray;
-            float tempnumber = currentHeight;
             Vector3 tempvector = transform.position;
-            tempvector.y = tempnumber;
+            tempvector.y = currentHeight;
             transform.position = tempvector;
             // Only layer 8 is tested. On a hit within 1 below or 20 above, the camera is set 1
             // unit above the hit point.
-            ray = 1 << 8;
+            int ray = 1 << 8;
             if ( Physics.Raycast (transform.position,Vector3.down , out hit, 1, ray) || Physics.Raycast (transform.position,Vector3.up , out hit, 20, ray)) {
-                float temnumber =  hit.point.y + 1;
                 Vector3 tempvector2 = transform.position;
-                tempvector2.y = temnumber;
+                tempvector2.y = hit.point.y + 1;
                 transform.position = tempvector2;
             }
 
@@ -180,7 +176,7 @@ public class CameraControl : MonoBehaviour {
 	        transform.rotation = camera3.rotation;
 	    }
 	////////////////////////////////////////*** temporary camera back ***/////////    
-	    if ( temcamera == ta ) {
+	    if ( temcamera ) {
 	        transform.position = cameraback.position;
 	        transform.rotation = cameraback.rotation;
 	    }

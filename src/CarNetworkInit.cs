@@ -89,8 +89,7 @@ public class CarNetworkInit : MonoBehaviour
 					Texture2D NewText = new Texture2D(512, 512);
 					NewText.SetPixels(CarSpawnPrefab.carTextures[tCar].GetPixels(0), 0);
 					NewText.Apply();
-					MeshRenderer meshRend = null;
-					meshRend = (MeshRenderer)carroceria.GetComponentInChildren(typeof(MeshRenderer));
+					MeshRenderer meshRend = (MeshRenderer)carroceria.GetComponentInChildren(typeof(MeshRenderer));
 					meshRend.material.mainTexture = NewText;
 					Color[] theText = NewText.GetPixels(0);
 					for (int i = 0; i < w; i++)

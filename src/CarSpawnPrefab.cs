@@ -62,7 +62,7 @@ public class CarSpawnPrefab : MonoBehaviour
 
 	public virtual void OnNetworkLoadedLevel()
 	{
-		Vector3 _point = default(Vector3);
+		Vector3 _point;
 		// The client spawns dist units to the left of the server's spot, so the two cars do not
 		// overlap.
 		if (GUIQuabetix.server)
@@ -117,8 +117,7 @@ public class CarSpawnPrefab : MonoBehaviour
 		}
 		if (GUISettingss.selectionMode == 1)
 		{
-			Vector3 pos = default(Vector3);
-			pos = this.transform.TransformPoint(Vector3.left * this.dist);
+			Vector3 pos = this.transform.TransformPoint(Vector3.left * this.dist);
 			Transform compcar;
 			if (GUISettingss.sameCar)
 			{
@@ -141,7 +140,7 @@ public class CarSpawnPrefab : MonoBehaviour
 		this.audio.Play();
 		yield return new WaitForSeconds(0.5f);
 		GameObject mmyycar = GameObject.Find("Car");
-		if (!(mmyycar.transform.position.y >= UnderwaterEffects.waterLevel))
+		if (mmyycar.transform.position.y < UnderwaterEffects.waterLevel)
 		{
 			mmyycar.transform.position = this.transform.position;
 			mmyycar.transform.rotation = this.transform.rotation;
@@ -151,7 +150,6 @@ public class CarSpawnPrefab : MonoBehaviour
 		// carcreated is set only after the water check. Until then altcreated stops Update from
 		// starting a second spawn.
 		CarSpawnPrefab.carcreated = true;
-		yield break;
 	}
 
 	public virtual void Update()
@@ -160,7 +158,7 @@ public class CarSpawnPrefab : MonoBehaviour
 		{
 			if (GUISettingss.selectionMode == 2)
 			{
-				Vector3 _point = default(Vector3);
+				Vector3 _point;
 				if (GUIQuabetix.server)
 				{
 					_point = this.transform.position;
@@ -227,7 +225,6 @@ public class CarSpawnPrefab : MonoBehaviour
 		GUINavegation.showchat = true;
 		yield return new WaitForSeconds(2f);
 		GUINavegation.StopGame();
-		yield break;
 	}
 
 	public virtual void Main()

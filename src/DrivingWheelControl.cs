@@ -107,8 +107,7 @@ public class DrivingWheelControl : MonoBehaviour
 
     public virtual Rect TransformRect(Matrix4x4 tMatrix, Rect tRect)
     {
-        Rect temp;
-        temp = new Rect();
+        Rect temp = new Rect();
         temp.x = tMatrix.MultiplyPoint3x4(new Vector3(tRect.x,tRect.y,1)).x;
         temp.y = tMatrix.MultiplyPoint3x4(new Vector3(tRect.x,tRect.y,1)).y;
 
@@ -253,16 +252,14 @@ public class DrivingWheelControl : MonoBehaviour
             mouseSteeringInput = - z /80;
             // The wheel model is tipped -20 on x and flipped 180 on y. The steering angle goes on
             // z.
-            Quaternion rot = Quaternion.Euler(-20,180,-z);
-            transform.localRotation = rot;
+            transform.localRotation = Quaternion.Euler(-20,180,-z);
         }
         else
         {
             z= Mathf.Lerp(z,-Input.acceleration.y * 180, Time.deltaTime * 80);
             z =Mathf.Clamp(z,-80,80);
             mouseSteeringInput =  z /80;
-            Quaternion rot = Quaternion.Euler(-20,180,z);
-            transform.localRotation = rot;
+            transform.localRotation = Quaternion.Euler(-20,180,z);
         }
     }
     public virtual void Main ()

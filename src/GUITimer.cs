@@ -101,15 +101,15 @@ public class GUITimer : MonoBehaviour
 				{
 					// Bands assume lowertime <= uppertime: at or above uppertime is Amateur,
 					// between the two is Intermediate, below lowertime is Professional.
-					if (!(this.raceTime < this.uppertime))
+					if (this.raceTime >= this.uppertime)
 					{
 						this.finishtext.text = "Amateur\nRacer";
 					}
-					if (!(this.raceTime < this.lowertime) && !(this.raceTime >= this.uppertime))
+					if (this.raceTime >= this.lowertime && this.raceTime < this.uppertime)
 					{
 						this.finishtext.text = "Intermediate\nRacer";
 					}
-					if (!(this.raceTime >= this.lowertime))
+					if (this.raceTime < this.lowertime)
 					{
 						this.finishtext.text = "Professional\nRacer";
 					}
@@ -175,11 +175,11 @@ public class GUITimer : MonoBehaviour
 		}
 		// Time limit unless GUIAbout.unlocked. For selectionGame below 2 it is 90 s or more than 4
 		// checkpoints, otherwise 120 s. This is checked every frame while true.
-		if (((GUISettingss.selectionGame < 2 && (Time.timeSinceLevelLoad > 90f || CheckPointsControl.currentnumber > 4)) || (GUISettingss.selectionGame >= 2 && !(Time.timeSinceLevelLoad <= 120f))) && !GUIAbout.unlocked)
+		if (((GUISettingss.selectionGame < 2 && (Time.timeSinceLevelLoad > 90f || (float)CheckPointsControl.currentnumber > 4f)) || (GUISettingss.selectionGame >= 2 && !(Time.timeSinceLevelLoad <= 120f))) && !GUIAbout.unlocked)
 		{
 			this.StartCoroutine_Auto(this.FinishGame());
 		}
-		if (this.onefinished && !(Time.time - this.finishTime <= 10f))
+		if (this.onefinished && Time.time - this.finishTime > 10f)
 		{
 			GUINavegation.finished = true;
 		}

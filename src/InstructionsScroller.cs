@@ -79,7 +79,6 @@ public class InstructionsScroller : MonoBehaviour
 			yield return new WaitForSeconds(0.001f);
 			m--;
 		}
-		yield break;
 	}
 
 	public virtual void Main()

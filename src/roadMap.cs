@@ -275,10 +275,6 @@ public class roadMap : MonoBehaviour {
                 else {
                 	co.a = 1.0f - co.r - co.b - co.g;
                 }
-                Color c = co;
-                c.a = 1.0f;
-                // The pixel with the recomputed alpha is written to the track splat map, not the
-                // copy with alpha 1.
                 a.SetPixel(i, j, co); 
             }
         }
@@ -350,8 +346,7 @@ public class roadMap : MonoBehaviour {
         if (terrainSplatmapSize != mymap.width) mymap = MakePower2 ("", mymap, mymap, terrainSplatmapSize, true);
         
         /* convert the splat map to PNG and store it */
-        byte[] bytes = null;
-        bytes = mymap.EncodeToPNG();
+        byte[] bytes = mymap.EncodeToPNG();
         System.IO.File.WriteAllBytes (path,  bytes);		
     }
 
@@ -364,8 +359,7 @@ public class roadMap : MonoBehaviour {
         if (terrainSplatmapSize != tempSplatMap2.width) tempSplatMap2 = MakePower2 ("", tempSplatMap2, tempSplatMap2, terrainSplatmapSize, false);
 		
 		/* convert splat map to PNG and store it */
-        byte[] bytes = null;
-        bytes = tempSplatMap2.EncodeToPNG();
+        byte[] bytes = tempSplatMap2.EncodeToPNG();
         System.IO.File.WriteAllBytes (path,  bytes);		    
     }
     
