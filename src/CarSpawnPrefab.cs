@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using Boo.Lang.Runtime;
 using UnityEngine;
 
 /// <summary>
@@ -221,7 +220,7 @@ public class CarSpawnPrefab : MonoBehaviour
 	{
 		Network.RemoveRPCs(player, 0);
 		Network.DestroyPlayerObjects(player);
-		GUINavegation.chatLog = RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(GUINavegation.chatLog, "\nGame terminated by "), GUIQuabetix.opponent), "\nDisconnecting...");
+		GUINavegation.chatLog += "\nGame terminated by " + GUIQuabetix.opponent + "\nDisconnecting...";
 		GUINavegation.showchat = true;
 		yield return new WaitForSeconds(2f);
 		GUINavegation.StopGame();

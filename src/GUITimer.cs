@@ -1,5 +1,4 @@
 using System;
-using Boo.Lang.Runtime;
 using UnityEngine;
 using UnityScript.Lang;
 
@@ -158,7 +157,7 @@ public class GUITimer : MonoBehaviour
 			int num2 = (int)(this.raceTime % 60f);
 			int num3 = (int)(this.raceTime * 10f % 10f);
 			this.theTime = string.Format("{0:00}:{1:00}:{2:00}", num, num2, num3);
-			this.theTime = RuntimeServices.op_Addition("Lap Time\n", this.theTime);
+			this.theTime = "Lap Time\n" + this.theTime;
 		}
 		if (CheckPointsControl.opponentnumber > GUITimer.lastCP && GUISettingss.selectionMode == 2 && !this.onefinished && CheckPointsControl.currentnumber <= GUITimer.lastCP)
 		{

@@ -1,5 +1,5 @@
 // Stand-in of the engine's web requests: real HTTP through HttpClient (which follows http_proxy),
-// and of the UnityScript and Boo runtime helpers the scripts call.
+// and of the UnityScript runtime helpers the scripts call.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -48,13 +48,5 @@ namespace UnityScript.Lang
 	public static class UnityBuiltins
 	{
 		public static int parseInt(string s) { int v; return int.TryParse(new string(s.Trim().TakeWhile((c, i) => char.IsDigit(c) || (i == 0 && c == '-')).ToArray()), out v) ? v : 0; }
-	}
-}
-
-namespace Boo.Lang.Runtime
-{
-	public static class RuntimeServices
-	{
-		public static string op_Addition(string a, string b) { return a + b; }
 	}
 }
