@@ -155,8 +155,8 @@ public class CameraControl : MonoBehaviour {
             transform.position = tempvector;
             // Only layer 8 is tested. On a hit within 1 below or 20 above, the camera is set 1
             // unit above the hit point.
-            int ray = 1 << 8;
-            if ( Physics.Raycast (transform.position,Vector3.down , out hit, 1, ray) || Physics.Raycast (transform.position,Vector3.up , out hit, 20, ray)) {
+            int layerMask = 1 << 8;
+            if ( Physics.Raycast (transform.position,Vector3.down , out hit, 1, layerMask) || Physics.Raycast (transform.position,Vector3.up , out hit, 20, layerMask)) {
                 Vector3 tempvector2 = transform.position;
                 tempvector2.y = hit.point.y + 1;
                 transform.position = tempvector2;

@@ -207,10 +207,10 @@ public float freqdiv=80 ;                           //divider to normalize my si
 	        // Below a gap of 50 the factor clamps to 1. At a gap of 60 it is 50/60, about 0.83,
 	        // and never below 0.7.
 	        if ( CheckPointsControl.myposition == "2nd" ) {
-                int tjam;
-                if ( GUISettingss.proracer ) tjam = 50;
-                else tjam = 10;
-                if ( CheckPointsControl.thedistance > tjam ) accelh = Mathf.Clamp(50 / CheckPointsControl.thedistance, 0.7f, 1);
+                int gaplimit;
+                if ( GUISettingss.proracer ) gaplimit = 50;
+                else gaplimit = 10;
+                if ( CheckPointsControl.thedistance > gaplimit ) accelh = Mathf.Clamp(50 / CheckPointsControl.thedistance, 0.7f, 1);
             }  
             motorInput = accelh * (GUICounter.accelcontrol);       //don flood out - used to be 1.1 - but that assumed the 1.0
             // Flat distance, ignoring height.
@@ -221,13 +221,13 @@ public float freqdiv=80 ;                           //divider to normalize my si
 	            // Indices outside 0..waypoints keep the previous waypoint. Only the skip-ahead
 	            // branch below wraps the index.
 	            if ( WPnumber >=0 && WPnumber <= waypoints ) activeWayPoint = GameObject.Find("WP"+WPnumber).transform;
-                int tap;
+                int nextstep;
                 // At the last waypoint in the driving direction, next and active are the same.
                 if ( (GUISettingss.countercourse == false && WPnumber == waypoints) || (GUISettingss.countercourse == true && WPnumber == 0 ))
-                    tap = 0;
-                else tap = wpincrement;
-                int tat = WPnumber+tap;
-                if ( tat >=0 && tat <= waypoints )nextWayPoint = GameObject.Find("WP"+tat).transform;
+                    nextstep = 0;
+                else nextstep = wpincrement;
+                int nextnumber = WPnumber+nextstep;
+                if ( nextnumber >=0 && nextnumber <= waypoints )nextWayPoint = GameObject.Find("WP"+nextnumber).transform;
             }
         // 1. calculate instantaneous car direction vector:
 			    Vector3 deltaPosition = -transform.InverseTransformPoint( prevposition );
@@ -258,11 +258,11 @@ public float freqdiv=80 ;                           //divider to normalize my si
                     if ( GUISettingss.countercourse == false && WPnumber > waypoints ) WPnumber = 0;
                     if ( GUISettingss.countercourse == true && WPnumber < 0 ) WPnumber = waypoints;
                     activeWayPoint = GameObject.Find("WP"+WPnumber).transform;
-                    int tep ;
+                    int nextstep ;
                     if ( (GUISettingss.countercourse == false && WPnumber == waypoints) || (GUISettingss.countercourse == true && WPnumber == 0 ))
-                        tep = 0;
-                    else tep = wpincrement;
-                    nextWayPoint = GameObject.Find("WP"+(WPnumber+tep)).transform;
+                        nextstep = 0;
+                    else nextstep = wpincrement;
+                    nextWayPoint = GameObject.Find("WP"+(WPnumber+nextstep)).transform;
                 }
             }
             //experimental - sometimes they hit the corners and get really stuck
@@ -306,10 +306,10 @@ public float freqdiv=80 ;                           //divider to normalize my si
                 forwardFrictionDirt = 40;}
         }
         //engine sound - audio filters would do the job better, but that would not work on mac...
-        float tgv = 0.2f + Mathf.Abs(motorSpeed/freqdiv); //lower bass!
-        audio.volume = 0.8f*(1-tgv*0.05f);      //pitch gives diminishing rev effect with normalized volume - need another "layer" for bass...
-        audio.pitch = tgv;
-        enginesoundbass.volume = 0.4f + tgv*0.05f;
+        float enginepitch = 0.2f + Mathf.Abs(motorSpeed/freqdiv); //lower bass!
+        audio.volume = 0.8f*(1-enginepitch*0.05f);      //pitch gives diminishing rev effect with normalized volume - need another "layer" for bass...
+        audio.pitch = enginepitch;
+        enginesoundbass.volume = 0.4f + enginepitch*0.05f;
         enginesoundbass.pitch = 1 + Mathf.Abs(motorSpeed/100);
         
         //Am I flying / crashed in a tree?

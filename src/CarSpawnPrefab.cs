@@ -61,20 +61,20 @@ public class CarSpawnPrefab : MonoBehaviour
 
 	public virtual void OnNetworkLoadedLevel()
 	{
-		Vector3 _point;
+		Vector3 spawnpoint;
 		// The client spawns dist units to the left of the server's spot, so the two cars do not
 		// overlap.
 		if (GUIQuabetix.server)
 		{
-			_point = this.transform.position;
+			spawnpoint = this.transform.position;
 		}
 		else
 		{
-			_point = this.transform.TransformPoint(Vector3.left * this.dist);
+			spawnpoint = this.transform.TransformPoint(Vector3.left * this.dist);
 		}
 		if (GUISettingss.selectionGame > 1)
 		{
-			Transform thiscar = (Transform)Network.Instantiate(this.playerPrefab[GUISettingss.selectCar], _point, this.transform.rotation, 0);
+			Transform thiscar = (Transform)Network.Instantiate(this.playerPrefab[GUISettingss.selectCar], spawnpoint, this.transform.rotation, 0);
 			thiscar.name = "Car";
 			if (GUISettingss.selectedColor < 8)
 			{
@@ -138,13 +138,13 @@ public class CarSpawnPrefab : MonoBehaviour
 		yield return new WaitForSeconds(0.5f);
 		this.audio.Play();
 		yield return new WaitForSeconds(0.5f);
-		GameObject mmyycar = GameObject.Find("Car");
-		if (mmyycar.transform.position.y < UnderwaterEffects.waterLevel)
+		GameObject playercar = GameObject.Find("Car");
+		if (playercar.transform.position.y < UnderwaterEffects.waterLevel)
 		{
-			mmyycar.transform.position = this.transform.position;
-			mmyycar.transform.rotation = this.transform.rotation;
-			mmyycar.rigidbody.velocity = new Vector3(0f, 0f, 0f);
-			mmyycar.rigidbody.angularVelocity = new Vector3(0f, 0f, 0f);
+			playercar.transform.position = this.transform.position;
+			playercar.transform.rotation = this.transform.rotation;
+			playercar.rigidbody.velocity = new Vector3(0f, 0f, 0f);
+			playercar.rigidbody.angularVelocity = new Vector3(0f, 0f, 0f);
 		}
 		// carcreated is set only after the water check. Until then altcreated stops Update from
 		// starting a second spawn.
@@ -157,16 +157,16 @@ public class CarSpawnPrefab : MonoBehaviour
 		{
 			if (GUISettingss.selectionMode == 2)
 			{
-				Vector3 _point;
+				Vector3 spawnpoint;
 				if (GUIQuabetix.server)
 				{
-					_point = this.transform.position;
+					spawnpoint = this.transform.position;
 				}
 				else
 				{
-					_point = this.transform.TransformPoint(Vector3.left * this.dist);
+					spawnpoint = this.transform.TransformPoint(Vector3.left * this.dist);
 				}
-				Transform thiscar = (Transform)Network.Instantiate(this.playerPrefab[GUISettingss.selectCar], _point, this.transform.rotation, 0);
+				Transform thiscar = (Transform)Network.Instantiate(this.playerPrefab[GUISettingss.selectCar], spawnpoint, this.transform.rotation, 0);
 				thiscar.name = "Car";
 				thiscar.active = true;
 				if (GUISettingss.selectedColor < 8)

@@ -681,7 +681,7 @@ public class GUIQuabetix : MonoBehaviour
 			
 			info = info.Substring(info.IndexOf("^")+1);
 			
-			String status1 = info.Substring(0,info.IndexOf("^")) + "|";
+			String messages = info.Substring(0,info.IndexOf("^")) + "|";
 			
 			info = info.Substring(info.IndexOf("^")+1) + "|";
 			
@@ -734,21 +734,21 @@ public class GUIQuabetix : MonoBehaviour
 
 			}
 			
-			while(status1.Length > 1){
+			while(messages.Length > 1){
 				
-				string blablabla = status1.Substring(0,status1.IndexOf("*"));
-				status1 = status1.Substring(status1.IndexOf("*")+1);
+				string messageid = messages.Substring(0,messages.IndexOf("*"));
+				messages = messages.Substring(messages.IndexOf("*")+1);
 				
-				string blabla = status1.Substring(status1.IndexOf("#")+1,status1.IndexOf("*")-status1.IndexOf("#")-1);
-				status1 = status1.Substring(status1.IndexOf("*")+1);
+				string sender = messages.Substring(messages.IndexOf("#")+1,messages.IndexOf("*")-messages.IndexOf("#")-1);
+				messages = messages.Substring(messages.IndexOf("*")+1);
 				
-				string blabla2 = status1.Substring(0,status1.IndexOf("|")); status1 = status1.Substring(status1.IndexOf("|")+1);
+				string message = messages.Substring(0,messages.IndexOf("|")); messages = messages.Substring(messages.IndexOf("|")+1);
 
-				String[] splitblabla2 = blabla2.Split(" "[0]);
+				String[] messagewords = message.Split(" "[0]);
 
-				string msgprotocol = blabla2.Length >= 3 ? blabla2.Substring(0,3) : blabla2;
+				string msgprotocol = message.Length >= 3 ? message.Substring(0,3) : message;
 
-				if(invited == blabla && blabla2.IndexOf(protocol + " Invitation denied from " + invited + " to " + username) > -1){
+				if(invited == sender && message.IndexOf(protocol + " Invitation denied from " + invited + " to " + username) > -1){
 					errorstring = invited + " did not accept your invitation.";
 					invited = string.Empty;
 					StartCoroutine(FadeMessage());
@@ -756,51 +756,51 @@ public class GUIQuabetix : MonoBehaviour
 				}
 
 
-				if(invitedby == blabla && blabla2.IndexOf(protocol + " Invitation cancelled from " + invitedby + " to " + username) > -1){
+				if(invitedby == sender && message.IndexOf(protocol + " Invitation cancelled from " + invitedby + " to " + username) > -1){
 					errorstring = "Invitation cancelled from " + invitedby;
 					invitedby = string.Empty;
 					StartCoroutine(FadeMessage());
 					GUISettingss.hideoptions = false;
 				}
 
-				if(invited == blabla && blabla2.IndexOf(protocol + " Invitation accepted from " + invited + " to " + username) > -1){
+				if(invited == sender && message.IndexOf(protocol + " Invitation accepted from " + invited + " to " + username) > -1){
 					opponent = invited;
 					msgstring = "Connecting. Please wait...";
 					hidesome = true;
 					StartCoroutine(Gotoplay(1));
 				}
 
-				if(invited == blabla && msgprotocol == protocol && splitblabla2.Length > 1 && splitblabla2[1] == GUISettingss.selectionGame.ToString() && (blabla2.IndexOf("invitation to " + username) > -1)){
+				if(invited == sender && msgprotocol == protocol && messagewords.Length > 1 && messagewords[1] == GUISettingss.selectionGame.ToString() && (message.IndexOf("invitation to " + username) > -1)){
 					errorstring = "Simultaneous invitations. Please try again.";
 					invitedby = string.Empty;
 					StartCoroutine(FadeMessage());
 					GUISettingss.hideoptions = false;
 				}
 				
-				if(invited == string.Empty && invitedby == string.Empty && msgprotocol == protocol && (blabla2.IndexOf("invitation to " + username) > -1)){
+				if(invited == string.Empty && invitedby == string.Empty && msgprotocol == protocol && (message.IndexOf("invitation to " + username) > -1)){
 
-					int index = blabla2.IndexOf(" withpublicip ",8) + 14;
-					int index2 = blabla2.IndexOf(" andlocalip ",8);
-					int index3 = blabla2.Length-12;
+					int index = message.IndexOf(" withpublicip ",8) + 14;
+					int index2 = message.IndexOf(" andlocalip ",8);
+					int index3 = message.Length-12;
 					int gameindex;
 
-					if(splitblabla2.Length > 2 && int.TryParse(splitblabla2[1], out gameindex) && gameindex >= 0 && gameindex < GUISettingss.Game.Length
+					if(messagewords.Length > 2 && int.TryParse(messagewords[1], out gameindex) && gameindex >= 0 && gameindex < GUISettingss.Game.Length
 					   && index > 13 && index2 >= index && index3 >= index2+12){
 
-						invitedby = blabla;
+						invitedby = sender;
 
-						senderpubip = blabla2.Substring(index, index2-index);
-						senderlocip = blabla2.Substring(index2+12, index3-(index2+12));
+						senderpubip = message.Substring(index, index2-index);
+						senderlocip = message.Substring(index2+12, index3-(index2+12));
 
-						String natstring = blabla2.Substring(blabla2.Length-1,1);
+						String natstring = message.Substring(message.Length-1,1);
 
 						if(natstring == "N") sendernat = true; else sendernat = false;
 
 						tempgame = GUISettingss.Game[gameindex];
-						tempcountcourse = splitblabla2[2];
+						tempcountcourse = messagewords[2];
 
 
-						msgstring = "You have been invited to race " + tempgame + " by " + blabla + ".\n\nDo you want to accept this invitation?";
+						msgstring = "You have been invited to race " + tempgame + " by " + sender + ".\n\nDo you want to accept this invitation?";
 
 						GUISettingss.hideoptions = true;
 
@@ -808,11 +808,11 @@ public class GUIQuabetix : MonoBehaviour
 
 				}
 				
-				if(invited == blabla && msgprotocol == protocol && splitblabla2.Length > 1 && splitblabla2[1] != GUISettingss.selectionGame.ToString() && (blabla2.IndexOf("invitation to " + username) > -1)){ 
+				if(invited == sender && msgprotocol == protocol && messagewords.Length > 1 && messagewords[1] != GUISettingss.selectionGame.ToString() && (message.IndexOf("invitation to " + username) > -1)){ 
 
 					errorstring = invited +" sent you an invitation to play a different game. Please try again." ;
 
-					StartCoroutine(SendMsg(protocol + " Invitation denied from " + username + " to " + blabla));
+					StartCoroutine(SendMsg(protocol + " Invitation denied from " + username + " to " + sender));
 
 					invited = string.Empty;
 
@@ -821,27 +821,27 @@ public class GUIQuabetix : MonoBehaviour
 
 				}
 				
-				if(invited != blabla && invited != string.Empty || invitedby != blabla && invitedby != string.Empty)
-				if(msgprotocol == protocol && (blabla2.IndexOf("invitation to " + username) > -1))
-				 StartCoroutine(SendMsg(protocol + " Invitation denied from " + username + " to " + blabla));
+				if(invited != sender && invited != string.Empty || invitedby != sender && invitedby != string.Empty)
+				if(msgprotocol == protocol && (message.IndexOf("invitation to " + username) > -1))
+				 StartCoroutine(SendMsg(protocol + " Invitation denied from " + username + " to " + sender));
 				
-				if(msgprotocol != protocol && (blabla2.IndexOf("invitation to " + username) > -1)){ 
-					StartCoroutine(SendMsg(msgprotocol +" Different protocols from " + username + " to " + blabla));
+				if(msgprotocol != protocol && (message.IndexOf("invitation to " + username) > -1)){ 
+					StartCoroutine(SendMsg(msgprotocol +" Different protocols from " + username + " to " + sender));
 					if(invited == string.Empty && invitedby == string.Empty){
-						errorstring = blabla + " sent you an invitation from a different game version. Please make sure you have the latest version installed."; 
+						errorstring = sender + " sent you an invitation from a different game version. Please make sure you have the latest version installed."; 
 						StartCoroutine(FadeMessage());
 						GUISettingss.hideoptions = false;
 					}
 				}
 				
-				if(invited == blabla && (blabla2.IndexOf("Different protocols from " + invited + " to " + username) > -1)){
+				if(invited == sender && (message.IndexOf("Different protocols from " + invited + " to " + username) > -1)){
 					errorstring = "Game versions are incompatible. Please make sure you have the latest game version installed.";
 					invited = string.Empty;
 					StartCoroutine(FadeMessage());
 					GUISettingss.hideoptions = false;
 				}
 
-				if(blabla == "quabeTix controller" &&(blabla2.IndexOf("Unallowed game version " + username) > -1)){ 
+				if(sender == "quabeTix controller" &&(message.IndexOf("Unallowed game version " + username) > -1)){ 
 					
 					errorstring = "You are now disconnected from the game server - Error 401";
 					invited = string.Empty;
@@ -854,8 +854,8 @@ public class GUIQuabetix : MonoBehaviour
 					
 				}
 				
-				if(invitedby == blabla && blabla2.IndexOf("Server ready from " + invitedby + " to " + username) > -1){ 
-					serverGUID = splitblabla2[0];
+				if(invitedby == sender && message.IndexOf("Server ready from " + invitedby + " to " + username) > -1){ 
+					serverGUID = messagewords[0];
 					serverready = true;
 				}
 				

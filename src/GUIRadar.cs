@@ -25,14 +25,14 @@ public class GUIRadar : MonoBehaviour {
 	public void OnGUI() {
 		if (GUISettingss.selectionMode > 0 && mycar && othercar) {
 			GUI.matrix = Matrix4x4.TRS(Vector3.zero, Quaternion.AngleAxis(0, new Vector3(0, 1, 0)), new Vector3(1f * Screen.width / GUISettingss.widthLimit, 1f * Screen.width / GUISettingss.widthLimit, 1));
-			// This is a distance, not an angle. It is clamped to the 100-unit radar radius, so
+			// The distance is clamped to the 100-unit radar radius, so
 			// anything beyond 1000 world units sits on the rim.
-			float myangle = Mathf.Clamp(new Vector2(relative.x, relative.z).magnitude, 0, 100);
+			float distance = Mathf.Clamp(new Vector2(relative.x, relative.z).magnitude, 0, 100);
 			// Atan2(x, z) measures the angle from the car's forward axis. Sin and cos rebuild the
 			// clamped offset.
 			float myAngleRad = Mathf.Atan2(relative.x, relative.z);
-			float relativex = myangle * Mathf.Sin(myAngleRad);
-			float relativey = myangle * Mathf.Cos(myAngleRad);
+			float relativex = distance * Mathf.Sin(myAngleRad);
+			float relativey = distance * Mathf.Cos(myAngleRad);
 			GUI.DrawTexture(new Rect(xradar - 100, (yradar - 100), 200, 200), this.radartext);
 			// Screen y grows downward, so "ahead" is subtracted. The 14 offset centres the 28-unit
 			// dot.

@@ -153,10 +153,10 @@ public class GUITimer : MonoBehaviour
 			this.raceTime = Time.time - this.startTime;
 			// Example: 75.3 s gives 1 minute, 15 seconds and tenth 3 (753 % 10), shown as
 			// "01:15:03".
-			int num = (int)(this.raceTime / 60f);
-			int num2 = (int)(this.raceTime % 60f);
-			int num3 = (int)(this.raceTime * 10f % 10f);
-			this.theTime = string.Format("{0:00}:{1:00}:{2:00}", num, num2, num3);
+			int minutes = (int)(this.raceTime / 60f);
+			int seconds = (int)(this.raceTime % 60f);
+			int tenths = (int)(this.raceTime * 10f % 10f);
+			this.theTime = string.Format("{0:00}:{1:00}:{2:00}", minutes, seconds, tenths);
 			this.theTime = "Lap Time\n" + this.theTime;
 		}
 		if (CheckPointsControl.opponentnumber > GUITimer.lastCP && GUISettingss.selectionMode == 2 && !this.onefinished && CheckPointsControl.currentnumber <= GUITimer.lastCP)
