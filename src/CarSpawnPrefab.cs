@@ -143,8 +143,8 @@ public class CarSpawnPrefab : MonoBehaviour
 		{
 			playercar.transform.position = this.transform.position;
 			playercar.transform.rotation = this.transform.rotation;
-			playercar.rigidbody.velocity = new Vector3(0f, 0f, 0f);
-			playercar.rigidbody.angularVelocity = new Vector3(0f, 0f, 0f);
+			playercar.rigidbody.velocity = Vector3.zero;
+			playercar.rigidbody.angularVelocity = Vector3.zero;
 		}
 		// carcreated is set only after the water check. Until then altcreated stops Update from
 		// starting a second spawn.

@@ -96,7 +96,7 @@ public class DrivingWheelControl : MonoBehaviour
         // Touch rects are laid out in a virtual space widthLimit units wide and scaled here by
         // Screen.width / widthLimit. For example, with widthLimit 1000 on a 2000-pixel screen a
         // 180 button becomes 360 pixels. OnGUI uses the same matrix, so the two must stay in step.
-        Matrix4x4 scaleMatrix = Matrix4x4.TRS(Vector3.zero, Quaternion.AngleAxis(0, new Vector3(0,1,0)), new Vector3(1.0f * Screen.width / GUISettingss.widthLimit,1.0f * Screen.width / GUISettingss.widthLimit,1));
+        Matrix4x4 scaleMatrix = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, new Vector3(1.0f * Screen.width / GUISettingss.widthLimit,1.0f * Screen.width / GUISettingss.widthLimit,1));
         accelRect = TransformRect(scaleMatrix,accelRect);
         brakeRect = TransformRect(scaleMatrix,brakeRect);
         reverseRect = TransformRect(scaleMatrix,reverseRect);
@@ -121,7 +121,7 @@ public class DrivingWheelControl : MonoBehaviour
     public virtual void OnGUI()
     {
         if(GUISettingss.showControls) {
-        GUI.matrix = Matrix4x4.TRS(Vector3.zero, Quaternion.AngleAxis(0, new Vector3(0,1,0)), new Vector3(1.0f * Screen.width / GUISettingss.widthLimit,1.0f * Screen.width / GUISettingss.widthLimit,1));
+        GUI.matrix = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, new Vector3(1.0f * Screen.width / GUISettingss.widthLimit,1.0f * Screen.width / GUISettingss.widthLimit,1));
         GUI.skin = null;
         GUI.Label(accelGUIRect,AccelButton);
         GUI.Label(brakeGUIRect,BrakeButton);

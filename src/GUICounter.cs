@@ -23,7 +23,7 @@ public class GUICounter : MonoBehaviour {
 
 	public virtual void OnGUI() {
 		// Same scaled GUI as GUITimer.
-		GUI.matrix = Matrix4x4.TRS(Vector3.zero, Quaternion.AngleAxis(0, new Vector3(0, 1, 0)), new Vector3(1f * Screen.width / GUISettingss.widthLimit, 1f * Screen.width / GUISettingss.widthLimit, 1));
+		GUI.matrix = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, new Vector3(1f * Screen.width / GUISettingss.widthLimit, 1f * Screen.width / GUISettingss.widthLimit, 1));
 		if (count != string.Empty) GUI.Label(new Rect(GUISettingss.widthLimit/2 - 40, 200, 80, 80), count, CustomText);
 	}
 }

@@ -87,7 +87,7 @@ public class GUINavegation : MonoBehaviour {
 		int heightLimit = GUISettingss.widthLimit * Screen.height / Screen.width;
 		// Uniform scale by Screen.width / widthLimit on both axes, so all rects below are in
 		// virtual units. For example, 1280 / 1024 gives 1.25.
-		GUI.matrix = Matrix4x4.TRS(Vector3.zero, Quaternion.AngleAxis(0, new Vector3(0, 1, 0)), new Vector3(1f * Screen.width / widthLimit, 1f * Screen.width / widthLimit, 1));
+		GUI.matrix = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, new Vector3(1f * Screen.width / widthLimit, 1f * Screen.width / widthLimit, 1));
 		GUI.depth = 0;
 		// While the quit dialog is up, every control drawn before it is disabled. The dialog
 		// re-enables GUI for its own buttons.

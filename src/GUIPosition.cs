@@ -11,7 +11,7 @@ public class GUIPosition : MonoBehaviour {
 	public void OnGUI() {
 		int widthLimit = GUISettingss.widthLimit;
 		int heightLimit = GUISettingss.widthLimit * Screen.height / Screen.width;
-		GUI.matrix = Matrix4x4.TRS(Vector3.zero, Quaternion.AngleAxis(0, new Vector3(0, 1, 0)), new Vector3(1f * Screen.width / widthLimit, 1f * Screen.width / widthLimit, 1));
+		GUI.matrix = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, new Vector3(1f * Screen.width / widthLimit, 1f * Screen.width / widthLimit, 1));
 		this.textPlace = CheckPointsControl.myposition + " Place";
 		// lastCP is the last checkpoint's zero-based index, so lastCP 9 shows "/ 10".
 		this.textCheckPoints = "Checkpoints\n" + CheckPointsControl.currentnumber + " / " + (GUITimer.lastCP+1);

@@ -137,7 +137,7 @@ public class GUIQuabetix : MonoBehaviour
 
 		if (string.IsNullOrEmpty(getserver.error))
 		{
-			String[] lines = getserver.text.Split("\n"[0]);
+			String[] lines = getserver.text.Split('\n');
 			
 			MasterServer.ipAddress = lines[0];
 			MasterServer.port = int.Parse(lines[1]);
@@ -258,7 +258,7 @@ public class GUIQuabetix : MonoBehaviour
 	void OnGUI()
 	{
 		
-		GUI.matrix = Matrix4x4.TRS(Vector3.zero, Quaternion.AngleAxis(0, new Vector3(0, 1, 0)), new Vector3(1.0f * Screen.width / GUISettingss.widthLimit,1.0f * Screen.width / GUISettingss.widthLimit,1));
+		GUI.matrix = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, new Vector3(1.0f * Screen.width / GUISettingss.widthLimit,1.0f * Screen.width / GUISettingss.widthLimit,1));
 		
 		int newscreenWidth = GUISettingss.widthLimit;
 		int newscreenHeight = GUISettingss.widthLimit * Screen.height / Screen.width;
@@ -489,7 +489,7 @@ public class GUIQuabetix : MonoBehaviour
 
 				if(serverGUID.IndexOf(":") > 0){
 
-					String[] lines = serverGUID.Split(":"[0]);
+					String[] lines = serverGUID.Split(':');
 		
 					String ipadd = lines[0];
 					int ipport = int.Parse(lines[1]);
@@ -608,7 +608,7 @@ public class GUIQuabetix : MonoBehaviour
 		            StartCoroutine(FadeMessage());
 		        }else{
 
-					String[] splitwww = (hs_in1.text).Split("\n"[0]);
+					String[] splitwww = (hs_in1.text).Split('\n');
 					if(splitwww.Length > 8){
 						userid = splitwww[7]; userid = userid.Replace("ajx_user=parseInt('",string.Empty); userid = userid.Replace("');",string.Empty);
 				    	loggedin = true;
@@ -744,7 +744,7 @@ public class GUIQuabetix : MonoBehaviour
 				
 				string message = messages.Substring(0,messages.IndexOf("|")); messages = messages.Substring(messages.IndexOf("|")+1);
 
-				String[] messagewords = message.Split(" "[0]);
+				String[] messagewords = message.Split(' ');
 
 				string msgprotocol = message.Length >= 3 ? message.Substring(0,3) : message;
 

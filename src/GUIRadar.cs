@@ -24,7 +24,7 @@ public class GUIRadar : MonoBehaviour {
 	
 	public void OnGUI() {
 		if (GUISettingss.selectionMode > 0 && mycar && othercar) {
-			GUI.matrix = Matrix4x4.TRS(Vector3.zero, Quaternion.AngleAxis(0, new Vector3(0, 1, 0)), new Vector3(1f * Screen.width / GUISettingss.widthLimit, 1f * Screen.width / GUISettingss.widthLimit, 1));
+			GUI.matrix = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, new Vector3(1f * Screen.width / GUISettingss.widthLimit, 1f * Screen.width / GUISettingss.widthLimit, 1));
 			// The distance is clamped to the 100-unit radar radius, so
 			// anything beyond 1000 world units sits on the rim.
 			float distance = Mathf.Clamp(new Vector2(relative.x, relative.z).magnitude, 0, 100);

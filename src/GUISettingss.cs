@@ -50,7 +50,7 @@ public class GUISettingss : MonoBehaviour {
 	public static bool netbook = false;
 	
 	public void OnGUI() {
-		GUI.matrix = Matrix4x4.TRS(Vector3.zero, Quaternion.AngleAxis(0, new Vector3(0, 1, 0)), new Vector3(1f * Screen.width / GUISettingss.widthLimit, 1f * Screen.width / GUISettingss.widthLimit, 1));
+		GUI.matrix = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, new Vector3(1f * Screen.width / GUISettingss.widthLimit, 1f * Screen.width / GUISettingss.widthLimit, 1));
 		int widthLimit = GUISettingss.widthLimit;
 		int heightLimit = GUISettingss.widthLimit * Screen.height / Screen.width;
 		if (GUINavegation.quitting) GUI.enabled = false;

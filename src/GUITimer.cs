@@ -199,7 +199,7 @@ public class GUITimer : MonoBehaviour
 	{
 		// Scales the GUI evenly by Screen.width / widthLimit. A 1280-wide screen with widthLimit
 		// 640 draws at double size.
-		GUI.matrix = Matrix4x4.TRS(Vector3.zero, Quaternion.AngleAxis(0f, new Vector3(0f, 1f, 0f)), new Vector3(1f * Screen.width / GUISettingss.widthLimit, 1f * Screen.width / GUISettingss.widthLimit, 1f));
+		GUI.matrix = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, new Vector3(1f * Screen.width / GUISettingss.widthLimit, 1f * Screen.width / GUISettingss.widthLimit, 1f));
 		if (this.showTime)
 		{
 			GUI.Label(new Rect(20f, 10f, 160f, 40f), this.theTime, this.CustomText);

@@ -73,12 +73,7 @@ public class roadMap : MonoBehaviour {
 	                   /** ignore **/
 	                }
 	                else {
-	                	Color d;
-                		d.r = 0;
-		                d.g = 0;
-		                d.b = 0;
-		                d.a = 1;
-	                    tempSplatMap2.SetPixel(i, j, d);
+	                    tempSplatMap2.SetPixel(i, j, Color.black);
 	                }
 	            }
 	        }
