@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The menu jobs: settings, mode buttons, car arrows, swatches, navigation bar, instructions.</summary>
+/// <summary>The menus: settings, mode buttons, car arrows, swatches, navigation bar, instructions.</summary>
 public class MenuTests
 {
 	static string Line(string text) { return Host.screen.Split('\n').First(l => l.Contains(text) && l.Contains("@")); }

@@ -4,7 +4,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Race jobs J7-J16 played on the example's race levels; cars are moved onto checkpoints to reach a state quickly.</summary>
+/// <summary>Races played on the example's race levels; cars are moved onto checkpoints to reach a state quickly.</summary>
 public class RaceTests
 {
 	/// <summary>Starts a race from the Settings scene with these choices, as New Game does, and waits for the player's car.</summary>
@@ -46,7 +46,7 @@ public class RaceTests
 	static void Near(Vector3 a, Vector3 b, float by = 0.3f) { Assert.True((a - b).magnitude < by, a + " is not at " + b); }
 	static void Is(float expected, float actual, float by = 0.01f) { Assert.True(Mathf.Abs(expected - actual) < by, actual + " is not " + expected); }
 
-	// J7 race start
+	// race start
 	[Fact]
 	public void PracticeSpawnsTheCarPaintedInTheChosenColourOrStockAndTheCameraAndRadarFollowIt()
 	{
@@ -112,7 +112,7 @@ public class RaceTests
 		Near(new Vector3(110, 0.5f, 60), T("Car").position, 0.6f);
 	}
 
-	// J8 driving
+	// driving
 	[Fact]
 	public void AccelerationMovesBrakeSlowsSteeringTurnsReverseIsHalfThrottleAndThePitchFollowsTheMotor()
 	{
@@ -187,7 +187,7 @@ public class RaceTests
 		Assert.Equal(0, car.gear);
 	}
 
-	// J9 computer driver
+	// computer driver
 	[Fact]
 	public void TheComputerCarTakesTheWaypointsInOrderDescendingOnTheCounterCourseAndPassesTheCheckpoints()
 	{
@@ -225,7 +225,7 @@ public class RaceTests
 		Assert.Equal(1, ai.motorInput);
 	}
 
-	// J10 brake lights
+	// brake lights
 	[Fact]
 	public void BrakeLightsGoOnWhileTheBrakeRisesAndOffWhenItFalls()
 	{
@@ -240,7 +240,7 @@ public class RaceTests
 		}
 	}
 
-	// J11 camera
+	// camera
 	[Fact]
 	public void CameraKeysCycleTheViewsLookBackTopViewAndMouseDrivingAndSetTargetFollowsAnotherCar()
 	{
@@ -284,7 +284,7 @@ public class RaceTests
 		Near(T("CarAI/Camera2").position, cam.position);
 	}
 
-	// J12 touch controls and tilt
+	// touch controls and tilt
 	[Fact]
 	public void TouchButtonsDriveTheSameInputsAndTiltSteersAndTurnsTheWheelModel()
 	{
@@ -334,7 +334,7 @@ public class RaceTests
 		Assert.True(T("Car").eulerAngles.y > 100);
 	}
 
-	// J13 checkpoints and position
+	// checkpoints and position
 	[Fact]
 	public void PassedCheckpointsCountPlayTheirSoundAndHideAndThePlaceFollowsTheCounts()
 	{
@@ -378,7 +378,7 @@ public class RaceTests
 		Assert.Equal("1St", CheckPointsControl.myposition);
 	}
 
-	// J14 timer and result
+	// timer and result
 	[Fact]
 	public void TheLapTimeRunsFromTheFirstCheckpointAndPracticeEndsWithItsBand()
 	{
@@ -443,7 +443,7 @@ public class RaceTests
 		Assert.Equal("About", Application.loadedLevelName);
 	}
 
-	// J15 HUD
+	// HUD
 	[Fact]
 	public void TheHudShowsPlaceAndCheckpointsAndTheRadarDotWhereTheOpponentIs()
 	{
@@ -467,7 +467,7 @@ public class RaceTests
 		Assert.True(UnderwaterEffects.passing);
 	}
 
-	// J16 effects
+	// effects
 	[Fact]
 	public void SmokeTintFollowsEachRequestAndThePlayersCarFlagsSwapEvery2sAndADirtZoneSetsTheSplatMap()
 	{
