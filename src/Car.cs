@@ -154,10 +154,10 @@ public float freqdiv=80 ;                           //divider to normalize my si
 	    // from the previous step. For example, input 0.5 and angle 30 give (0.167, 0, 0.833),
 	    // about 11 degrees.
 	    if ( frontWheelSteering )
-			wheelFL.localRotation = wheelFR.localRotation = Quaternion.LookRotation( new Vector3( steeringInput * (steeringAngle * (1/90f)),0,1+(-1)*Mathf.Abs(steeringInput * (steeringAngle * (1/90f)))));
+			wheelFL.localRotation = wheelFR.localRotation = Quaternion.LookRotation( new Vector3( steeringInput * (steeringAngle * (1/90f)),0,1-Mathf.Abs(steeringInput * (steeringAngle * (1/90f)))));
         // Rear wheels turn opposite to the front wheels.
         if ( rearWheelSteering )
-			wheelBL.localRotation = wheelBR.localRotation = Quaternion.LookRotation( new Vector3( -steeringInput * (steeringAngle * (1/90f)),0,1+(-1)*Mathf.Abs(steeringInput * (steeringAngle * (1/90f)))));
+			wheelBL.localRotation = wheelBR.localRotation = Quaternion.LookRotation( new Vector3( -steeringInput * (steeringAngle * (1/90f)),0,1-Mathf.Abs(steeringInput * (steeringAngle * (1/90f)))));
 
 		// apply engine forces
 		if ( frontWheelDrive || rearWheelDrive ) {
