@@ -201,7 +201,7 @@ public static class Scenes
 		ground.terrainData.size = new Vector3(TrackSize, 100, TrackSize);
 		Add<UnderwaterEffects>(Obj("Water", null, TrackSize / 2, -3, TrackSize / 2));
 
-		CameraControl follow = Add<CameraControl>(camera);
+		Add<CameraControl>(camera);
 		GameObject wheel = Shown("DrivingWheel", camera.transform, 0, -0.5f, 1);
 		DrivingWheelControl touch = Add<DrivingWheelControl>(wheel);
 		touch.AccelButton = Tex("accelerate button"); touch.BrakeButton = Tex("brake button"); touch.LookBackButton = Tex("look back button");
