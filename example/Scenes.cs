@@ -246,13 +246,14 @@ public static class Scenes
 		flags.objectDefault = Shown("FlagA");
 		flags.alternateObject = Shown("FlagB");
 		flags.alternateObject.active = false;
-		Texture2D splat = RoadMap(level + " splat map", level.Contains("Off-Road") ? 0 : 10);
+		Texture2D splat;
 		if (randomized)
 		{
 			splat = Tex(level + " splat map", TrackSize);
 			for (int y = 0; y < TrackSize; y++) for (int x = 0; x < TrackSize; x++) splat.SetPixel(x, y, new Color(0.4f, 0.3f, 0.3f, 0));
 			RoadTool(terrain, splat);
 		}
+		else splat = RoadMap(level + " splat map", level.Contains("Off-Road") ? 0 : 10);
 		// A dirt stretch on the west straight: its zone sets an all-dirt map, and a zone 20 units on
 		// each side (either course direction) gives the level's own map back.
 		Zone("DirtZone", 130, RoadMap("dirt map", 0));
